@@ -1,0 +1,40 @@
+using System.Drawing;
+using System.Windows.Forms;
+using MonoTorrent.Client;
+
+namespace sTorrent.Ui;
+
+/// <summary>
+/// Icon kind for commands, torrent states, categories and the application.
+/// </summary>
+internal enum IconKind
+{
+    /// <summary>
+    /// Members cover commands, torrent states, categories and the application itself.
+    /// </summary>
+    Add,
+    AddUrl,
+    Create,
+    Remove,
+    Start,
+    Pause,
+    Stop,
+    Settings,
+    MoveUp,
+    MoveDown,
+    Downloading,
+    Seeding,
+    Paused,
+    Stopped,
+    Completed,
+    Error,
+    Checking,
+    Metadata,
+    All,
+    Active,
+    Inactive,
+    Label,
+    NoLabel,
+    Folder,
+    App
+}
