@@ -135,7 +135,7 @@ namespace sTorrent.Core
         {
             // Copied with an ordinal comparer, so later changes to the caller's dictionary have no
             // effect.
-            _strings = new Dictionary<string, string>(strings, StringComparer.Ordinal);
+            _strings = strings.ToDictionary(p => p.Key, p => p.Value, StringComparer.Ordinal);
             // Unlike Load, the code is taken as given even when the strings are empty.
             Language = language;
         }

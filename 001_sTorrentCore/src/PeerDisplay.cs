@@ -73,16 +73,16 @@ public static partial class PeerDisplay
         return System.Text.Encoding.ASCII.GetString(peerId[..i]);
     }
 
-    [GeneratedRegex(@"^([A-Z])(\d{1,2})-(\d{1,2})-(\d{1,2})-")]
-    private static partial Regex MainlineId();
+    private static readonly Regex MainlineIdRegex = new(@"^([A-Z])(\d{1,2})-(\d{1,2})-(\d{1,2})-");
+    private static Regex MainlineId() => MainlineIdRegex;
 
     /// <summary>Приватные ключи в tracker-URL (passkey/uk/key/…) — они дают почту/аккаунт на трекере.</summary>
-    [GeneratedRegex(@"(?<=[?&](pk|passkey|uk|key|auth|authkey|secure|token)=)[^&]+", RegexOptions.IgnoreCase)]
-    private static partial Regex SecretParameter();
+    private static readonly Regex SecretParameterRegex = new(@"(?<=[?&](pk|passkey|uk|key|auth|authkey|secure|token)=)[^&]+", RegexOptions.IgnoreCase);
+    private static Regex SecretParameter() => SecretParameterRegex;
 
     /// <summary>Ключ в пути (rutracker: …/&lt;32-hex&gt;/announce).</summary>
-    [GeneratedRegex(@"/[0-9a-f]{32}(?=/announce)", RegexOptions.IgnoreCase)]
-    private static partial Regex SecretPathKey();
+    private static readonly Regex SecretPathKeyRegex = new(@"/[0-9a-f]{32}(?=/announce)", RegexOptions.IgnoreCase);
+    private static Regex SecretPathKey() => SecretPathKeyRegex;
 
     /// <summary>URL трекера с замаскированным ключом — для вывода на экран и в лог. Сам ключ в торренте остаётся.</summary>
     public static string MaskTracker(string url)

@@ -76,6 +76,6 @@ public sealed partial class UpdateManifest
     public static bool IsValidSha256(string? sha256) =>
         sha256 is { Length: 64 } && sha256.All(Uri.IsHexDigit);
 
-    [GeneratedRegex(@"^[A-Za-z0-9._-]+\.exe$")]
-    private static partial Regex FileNamePattern();
+    private static readonly Regex FileNameRegex = new(@"^[A-Za-z0-9._-]+\.exe$");
+    private static Regex FileNamePattern() => FileNameRegex;
 }
