@@ -84,6 +84,34 @@ public static class QueuePlanner
     }
 
     /// <summary>
+    /// The whole queue in its new order after moving the selected torrents, which keep their
+    /// order among themselves: to the top or bottom, or one place up or down past an unselected
+    /// neighbour.
+    /// </summary>
+    public static List<TorrentItem> Move(IEnumerable<TorrentItem> items, IReadOnlyCollection<TorrentItem> selected, QueueMove move)
+    {
+        var order = items.OrderBy(i => i.Record.QueueIndex).ToList();
+        var moved = order.Where(selected.Contains).ToList();
+        switch (move)
+        {
+            case QueueMove.Top:
+                return [.. moved, .. order.Except(moved)];
+            case QueueMove.Bottom:
+                return [.. order.Except(moved), .. moved];
+            case QueueMove.Up:
+                for (int i = 1; i < order.Count; i++)
+                    if (selected.Contains(order[i]) && !selected.Contains(order[i - 1]))
+                        (order[i - 1], order[i]) = (order[i], order[i - 1]);
+                return order;
+            default:
+                for (int i = order.Count - 2; i >= 0; i--)
+                    if (selected.Contains(order[i]) && !selected.Contains(order[i + 1]))
+                        (order[i], order[i + 1]) = (order[i + 1], order[i]);
+                return order;
+        }
+    }
+
+    /// <summary>
     /// Наступила ли цель по сидированию (WO-0024, WO-0027): рейтинг раздачи
     /// (uploaded ÷ downloaded) не ниже заданного и время сидирования не меньше заданного. Порог рейтинга в
     /// процентах, времени — в минутах; 0 — условие не задано. Если не задано ни одно условие — false.

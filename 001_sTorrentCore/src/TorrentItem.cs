@@ -79,6 +79,9 @@ public sealed class TorrentItem
     }
 
     /// <summary>Человеческое состояние вместо сырого <see cref="State"/>.</summary>
+    /// <summary>Whether <see cref="StatusText"/> reports an error.</summary>
+    public bool IsError => !IsMoving && (MissingFiles != null || NoSpace != null || State == TorrentState.Error);
+
     public string StatusText
     {
         get

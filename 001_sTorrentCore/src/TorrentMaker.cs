@@ -1,4 +1,4 @@
-using System.IO.Enumeration;
+using System.Text.RegularExpressions;
 using MonoTorrent;
 using MonoTorrent.BEncoding;
 
@@ -80,7 +80,7 @@ public static class TorrentMaker
     /// </summary>
     private static List<string> ParseWebSeeds(string text) =>
         text.ReplaceLineEndings("\n")
-            .Split('\n', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries)
+            .Split('\n').Select(line => line.Trim()).Where(line => line.Length > 0)
             .Select(line => Uri.TryCreate(line, UriKind.Absolute, out var u)
                             && (u.Scheme == Uri.UriSchemeHttp || u.Scheme == Uri.UriSchemeHttps)
                 ? line
@@ -104,11 +104,11 @@ public static class TorrentMaker
         var source = new TorrentFileSource(path);
         // Masks are matched case-insensitively against the file name only, not the folder part.
         // Example: "*.txt; thumbs.db".
-        string[] masks = [.. skipFiles.Split([';', ','], StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries)];
+        string[] masks = [.. skipFiles.Split([';', ',']).Select(m => m.Trim()).Where(m => m.Length > 0)];
 
         var kept = source.Files
-            .Where(f => !masks.Any(m => FileSystemName.MatchesSimpleExpression(
-                m, Path.GetFileName(f.Destination), ignoreCase: true)))
+            .Where(f => !masks.Any(m => Regex.IsMatch(Path.GetFileName(f.Destination),
+                "^" + Regex.Escape(m).Replace(@"\*", ".*").Replace(@"\?", ".") + "$", RegexOptions.IgnoreCase)))
             .ToList();
 
         // An empty result is rejected here, whether masks skipped everything or the folder had

@@ -1679,7 +1679,7 @@ public sealed class TorrentService : IAsyncDisposable
             TrackTransfers(now, elapsed);
             await CheckSeedGoalsAsync();
 
-            CurrentSchedule = Settings.SchedulerEnabled ? Scheduler.ModeAt(Settings.Schedule, now) : ScheduleMode.Normal;
+            CurrentSchedule = Settings.SchedulerEnabled ? Scheduler.ModeAt(Settings.Schedule, now) : ScheduleMode.Full;
 
             var capExceeded = History.CapExceeded(Settings, now);
             if (capExceeded != TransferCapExceeded)
@@ -1896,15 +1896,12 @@ public sealed class TorrentService : IAsyncDisposable
             // Moving torrents are left out, so the queue neither starts nor stops them mid-move.
             var entries = _items.Where(i => !i.IsMoving).Select(i => new QueueEntry<TorrentItem>(
                 i,
-                Wanted: i.Record.Running && i.IsIncomplete,
+                Wanted: i.Record.Running && !i.NothingToDo,
+                Force: i.Record.ForceStart,
+                Complete: i.IsComplete,
+                QueueIndex: i.Record.QueueIndex,
                 Frozen: i.State is TorrentState.Hashing or TorrentState.Metadata or TorrentState.Stopping,
-                UploadOnly: i.State == TorrentState.Seeding,
-                Forced: i.Record.ForceStart,
-                PeerCount: i.Manager.OpenConnections,
-                Disconnected: i.Manager.State is TorrentState.Downloading or TorrentState.Seeding
-                             && i.Manager.Peers.Available == 0,
-                Order: i.Record.QueueIndex,
-                AddedOn: i.Record.AddedOn)).ToList();
+                Paused: i.State == TorrentState.Paused)).ToList();
 
             var run = QueuePlanner.PlanRunning(
                 entries, new QueueLimits(Settings.MaxActiveTorrents, Settings.MaxActiveDownloads, Settings.PrioritizeSeeding),

@@ -18,6 +18,9 @@ internal enum CategoryKind
     /// </summary>
     Inactive,
 
+    /// <summary>Torrents the user has hidden; they show in no other category.</summary>
+    Hidden,
+
     /// <summary>Node "Labels" (not a filter).</summary>
     LabelsRoot,
 

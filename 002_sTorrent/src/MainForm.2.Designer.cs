@@ -520,4 +520,33 @@ internal sealed partial class MainForm
         Controls.Add(_menu);
         Controls.Add(_status);
     }
+
+    private System.ComponentModel.IContainer components = null!;
+    private MenuStrip _menu;
+    private ToolStripMenuItem _menuFile, _menuAddTorrent, _menuAddUrl, _menuCreateTorrent, _menuExit, _menuOptions, _menuSettings, _menuShowToolbar, _menuShowSidebar, _menuShowDetails, _menuShowStatus, _menuHelp, _menuCheckUpdates, _menuDataFolder, _menuStatistics, _menuAbout, _sidebarNewLabel, _sidebarNewChildLabel, _sidebarOpenFolder, _sidebarRemoveLabel, _tmOpenFolder, _tmStart, _tmForceStart, _tmPause, _tmStop, _tmQueueTop, _tmQueueUp, _tmQueueDown, _tmQueueBottom, _tmQueue, _tmRecheck, _tmLabel, _tmMoveToLabel, _tmMoveTo, _tmHide, _tmRemove, _tmRemoveWithData, _tmCopyMagnet, _tmProperties, _fmOpen, _fmShowInFolder, _fmHigh, _fmNormal, _fmLow, _fmSkip, _trayOpen, _trayDownLimit, _trayUpLimit, _trayStartAll, _trayStopAll, _trayExit;
+    private ToolStripSeparator _menuFileSeparator, _menuOptionsSeparator, _menuHelpSeparator, _toolbarSeparator1, _toolbarSeparator2, _toolbarSeparator3, _toolbarSeparator4, _sidebarMenuSeparator, _tmSeparator1, _tmSeparator2, _tmSeparator3, _tmSeparator4, _tmSeparator5, _tmSeparator6, _fmSeparator1, _fmSeparator2, _traySeparator1, _traySeparator2, _traySeparator3;
+    private ToolStrip _toolbar;
+    private ToolStripButton _btnAdd, _btnAddUrl, _btnCreate, _btnRemove, _btnStart, _btnPause, _btnStop, _btnUp, _btnDown, _btnSettings;
+    private ToolStripTextBox _search;
+    private ToolStripLabel _searchLabel;
+    private SplitContainer _mainSplit, _rightSplit;
+    private TreeView _sidebar;
+    private ContextMenuStrip _sidebarMenu, _torrentMenu, _filesMenu, _trayMenu;
+    private TorrentListView _list;
+    private TabControl _details;
+    private TabPage _generalPage, _trackersPage, _peersPage, _filesPage, _speedPage, _logPage;
+    private ListView _trackers, _peers, _log;
+    private ColumnHeader _colTrackerUrl, _colTrackerStatus, _colTrackerNext, _colTrackerSeeds, _colTrackerPeers, _colTrackerDownloaded, _colPeerIp, _colPeerClient, _colPeerFlags, _colPeerPercent, _colPeerDown, _colPeerUp, _colPeerDownloaded, _colPeerUploaded, _colFileName, _colFileSize, _colFileDone, _colFilePercent, _colFilePriority, _colFilePieces, _colLogTime, _colLogMessage;
+    private FilesListView _files;
+    private SpeedGraph _speedGraph;
+    private StatusStrip _status;
+    private ToolStripStatusLabel _statusInfo, _statusUpdate, _statusMode, _statusDisk, _statusDht, _statusDown, _statusUp;
+    private NotifyIcon _tray;
+    private System.Windows.Forms.Timer _timer;
+
+    protected override void Dispose(bool disposing)
+    {
+        if (disposing) components?.Dispose();
+        base.Dispose(disposing);
+    }
 }

@@ -90,7 +90,7 @@ internal sealed partial class MainForm : Form
             // Корневая метка попадает в ветку «Метки»; дочерняя — в узел своей группы.
             TreeNode parentNode = segments.Length == 1
                 ? _labelsRoot
-                : nodes.GetValueOrDefault(string.Join('\\', segments[..^1])) ?? _labelsRoot;
+                : nodes.GetValueOrDefault(string.Join('\\', segments.Take(segments.Length - 1))) ?? _labelsRoot;
             parentNode.Nodes.Add(node);
             nodes[label] = node;
         }

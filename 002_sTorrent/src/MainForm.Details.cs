@@ -16,5 +16,20 @@ namespace sTorrent
         /// Case is ignored, so "Music" and "music" share one collapsed state.
         /// </summary>
         private readonly HashSet<string> _collapsedLabels = new(StringComparer.OrdinalIgnoreCase);
+
+        /// <summary>Null until OnShown has started the engine, and again once closing has begun.</summary>
+        private TorrentService? _service;
+        private readonly AppSettings _settings;
+        private readonly bool _startMinimized;
+        private readonly string[] _startupArgs;
+        private bool _exiting, _exitConfirmed, _peersRefreshing, _updateBusy, _updateDialogOpen, _updateHandedOff;
+        private Forms.CreateTorrentForm? _createTorrentForm;
+        /// <summary>The torrent the details tabs show.</summary>
+        private TorrentItem? _detailsItem;
+        private TreeNode _labelsRoot = null!;
+        private TreeNode? _dropTarget;
+        /// <summary>Data format of the selected TorrentItem[] dragged from the list onto a label.</summary>
+        private const string DragFormat = "sTorrent.TorrentItems";
+        private Updates.UpdateInfo? _readyUpdate;
     }
 }

@@ -96,6 +96,24 @@ namespace sTorrent
             }
         }
 
+        private void SetupTray()
+        {
+            _tray.Icon = Icons.AppIcon(16);
+            _tray.Visible = _settings.ShowTrayIcon;
+            // A placeholder item makes the speed-limit submenus show their arrow; the real entries
+            // are filled in when a submenu opens.
+            _trayDownLimit.DropDownItems.Add("…");
+            _trayUpLimit.DropDownItems.Add("…");
+        }
+
+        private void OnTrayMouseClick(object? sender, MouseEventArgs e)
+        {
+            if (e.Button == MouseButtons.Left && _settings.SingleClickTrayOpen)
+            {
+                ToggleFromTray();
+            }
+        }
+
         protected override async void OnShown(EventArgs e)
         {
             base.OnShown(e);

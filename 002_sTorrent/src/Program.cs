@@ -46,7 +46,7 @@ internal static class Program
         {
             // Listening starts only after Shown, so BeginInvoke always has a window handle to post
             // forwarded arguments to.
-            instance.Listen(lines => form.BeginInvoke(() => form.HandleExternalArgs(lines, activate: false)));
+            instance.Listen(lines => form.BeginInvoke(() => form.HandleExternalArgs(lines)));
         };
         Application.Run(form);
     }

@@ -72,7 +72,7 @@ internal sealed class SingleInstance : IDisposable
                     var text = await reader.ReadToEndAsync(_cts.Token);
                     // Arguments are joined with newlines by the sender, so an argument containing
                     // a newline would be split into two here.
-                    onArgs(text.Split('\n', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries));
+                    onArgs(text.Split('\n').Select(a => a.Trim()).Where(a => a.Length > 0).ToArray());
                 }
                 catch (OperationCanceledException) { break; }
                 catch (IOException) { }

@@ -126,12 +126,12 @@ internal static partial class WindowsIntegration
     private const uint ES_CONTINUOUS = 0x80000000;
     private const uint ES_SYSTEM_REQUIRED = 0x00000001;
 
-    [LibraryImport("kernel32.dll")]
-    private static partial uint SetThreadExecutionState(uint flags);
+    [DllImport("kernel32.dll")]
+    private static extern uint SetThreadExecutionState(uint flags);
 
     /// <summary>Tells the shell the association changed, so Explorer shows the new icons.</summary>
-    [LibraryImport("shell32.dll")]
-    private static partial void SHChangeNotify(int eventId, uint flags, nint item1, nint item2);
+    [DllImport("shell32.dll")]
+    private static extern void SHChangeNotify(int eventId, uint flags, nint item1, nint item2);
 
     private static void NotifyShell() =>
         SHChangeNotify(0x08000000 /* SHCNE_ASSOCCHANGED */, 0, 0, 0);

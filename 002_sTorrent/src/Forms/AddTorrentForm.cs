@@ -8,6 +8,8 @@ namespace sTorrent.Forms;
 /// <summary>Dialog for adding a torrent: label, destination folder and file selection.</summary>
 internal sealed partial class AddTorrentForm : Form
 {
+    private new int LogicalToDeviceUnits(int value) => FormSetup.LogicalToDeviceUnits(this, value);
+
     private readonly TorrentService _service;
     private readonly Torrent? _torrent;
     private string _basePath = "";
@@ -83,8 +85,7 @@ internal sealed partial class AddTorrentForm : Form
         }
         // The selection array is indexed like the torrent's files and starts fully selected,
         // matching the checked rows.
-        _selected = new bool[_torrent.Files.Count];
-        Array.Fill(_selected, true);
+        _selected = Enumerable.Repeat(true, _torrent.Files.Count).ToArray();
         _files.BeginUpdate();
         for (int index = 0; index < _torrent.Files.Count; index++)
         {
@@ -240,7 +241,6 @@ internal sealed partial class AddTorrentForm : Form
         using FolderBrowserDialog dialog = new()
         {
             SelectedPath = _path.Text,
-            UseDescriptionForTitle = true,
             Description = Tr.T("Папка для сохранения")
         };
         if (dialog.ShowDialog(this) == DialogResult.OK)
@@ -320,7 +320,7 @@ internal sealed partial class AddTorrentForm : Form
         {
             // The continuation runs on the UI thread; a form disposed while the probe ran, or a
             // faulted probe, leaves the cache untouched.
-            if (version != _probeVersion || IsDisposed || t.IsCompletedSuccessfully is false)
+            if (version != _probeVersion || IsDisposed || t.Status != TaskStatus.RanToCompletion)
                 return;
             _probe = t.Result;
             UpdateSummary();

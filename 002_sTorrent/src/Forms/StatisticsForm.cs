@@ -9,6 +9,8 @@ namespace sTorrent.Forms;
 /// </summary>
 internal sealed class StatisticsForm : Form
 {
+    private new int LogicalToDeviceUnits(int value) => FormSetup.LogicalToDeviceUnits(this, value);
+
     private readonly TorrentService _service;
     private readonly Dictionary<Label, string> _templates = new();
 
@@ -25,7 +27,7 @@ internal sealed class StatisticsForm : Form
     public StatisticsForm(TorrentService service) : this()
     {
         _service = service;
-        _icon.Image = SystemIcons.GetStockIcon(StockIconId.Info, LogicalToDeviceUnits(32)).ToBitmap();
+        _icon.Image = new Icon(SystemIcons.Information, LogicalToDeviceUnits(32), LogicalToDeviceUnits(32)).ToBitmap();
     }
 
     protected override async void OnLoad(EventArgs e)

@@ -33,6 +33,7 @@ internal enum IconKind
     All,
     Active,
     Inactive,
+    Hidden,
     Label,
     NoLabel,
     Folder,

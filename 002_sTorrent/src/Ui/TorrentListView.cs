@@ -13,6 +13,8 @@ namespace sTorrent.Ui;
 [DesignerCategory("Code")]
 internal sealed class TorrentListView : ListView
 {
+    private new int LogicalToDeviceUnits(int value) => FormSetup.LogicalToDeviceUnits(this, value);
+
     private const HorizontalAlignment R = HorizontalAlignment.Right;
 
     public static readonly TorrentColumn[] AllColumns = new[]
@@ -38,10 +40,10 @@ internal sealed class TorrentListView : ListView
         new TorrentColumn("Label", Tr.T("Метка"), Tr.T("Метка"), 110, i => i.Label, i => i.Label, HorizontalAlignment.Left, true, false),
         new TorrentColumn("Added", Tr.T("Добавлен"), Tr.T("Добавлен"), 110, i => Format.Date(i.Record.AddedOn), i => i.Record.AddedOn, HorizontalAlignment.Left, true, false),
         new TorrentColumn("Completed", Tr.T("Завершён"), Tr.T("Завершён"), 110, i => Format.Date(i.Record.CompletedOn), i => i.Record.CompletedOn ?? DateTime.MinValue, HorizontalAlignment.Left),
-        new TorrentColumn("Tracker", Tr.T("Трекер"), Tr.T("Трекер"), 200, i => PeerDisplay.MaskTracker(i.ActiveTracker.url), i => i.ActiveTracker.url, HorizontalAlignment.Left, false, true),
+        new TorrentColumn("Tracker", Tr.T("Трекер"), Tr.T("Трекер"), 200, i => PeerDisplay.MaskTracker(i.ActiveTracker.Url), i => i.ActiveTracker.Url, HorizontalAlignment.Left, false, true),
         new TorrentColumn("UpLimit", Tr.T("Лимит отдачи"), Tr.T("Лимит отд."), 75, i => Format.Limit(i.Record.MaxUploadKBps), i => i.Record.MaxUploadKBps, HorizontalAlignment.Right, false, false),
         new TorrentColumn("DownLimit", Tr.T("Лимит загрузки"), Tr.T("Лимит загр."), 75, i => Format.Limit(i.Record.MaxDownloadKBps), i => i.Record.MaxDownloadKBps, HorizontalAlignment.Right, false, false),
-        new TorrentColumn("TrackerStatus", Tr.T("Состояние трекера"), Tr.T("Сост. трекера"), 110, i => i.ActiveTracker.status, i => i.ActiveTracker.status, HorizontalAlignment.Left),
+        new TorrentColumn("TrackerStatus", Tr.T("Состояние трекера"), Tr.T("Сост. трекера"), 110, i => i.ActiveTracker.Status, i => i.ActiveTracker.Status, HorizontalAlignment.Left),
         new TorrentColumn("Debug", Tr.T("Отладка"), Tr.T("Отладка"), 200, DebugText, DebugText, HorizontalAlignment.Left, false, true),
         new TorrentColumn("LastActive", Tr.T("Последний активный"), Tr.T("Посл. активн."), 90, LastActiveText, i => i.Record.LastActive ?? DateTime.MinValue, HorizontalAlignment.Right, false, true),
         new TorrentColumn("Elapsed", Tr.T("Прошло"), Tr.T("Прошло"), 80, i => Format.Duration(TimeSpan.FromSeconds(i.Record.ActiveSeconds)), i => i.Record.ActiveSeconds, HorizontalAlignment.Right, false, true),

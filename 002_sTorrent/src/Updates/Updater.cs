@@ -131,7 +131,7 @@ internal sealed class Updater
 
         // File.Create truncates any earlier installer of the same name; if it is still held open
         // elsewhere this throws IOException.
-        await using (var output = File.Create(target))
+        using (var output = File.Create(target))
         {
             HttpResponseMessage? response = null;
             Stream input;

@@ -10,6 +10,8 @@ namespace sTorrent.Forms.Settings;
 [DesignerCategory("Code")]
 internal sealed class SchedulerGrid : Control
 {
+    private new int LogicalToDeviceUnits(int value) => Ui.FormSetup.LogicalToDeviceUnits(this, value);
+
     /// <summary>
     /// Row index 0..6 in the grid is the day order of this array.
     /// </summary>
@@ -26,7 +28,7 @@ internal sealed class SchedulerGrid : Control
     {
         ScheduleMode.Full => Color.FromArgb(0x3C, 0x3C, 0x3C),
         ScheduleMode.Limited => Color.FromArgb(0x96, 0x96, 0x96),
-        ScheduleMode.Stopped => Color.White,
+        ScheduleMode.Stop => Color.White,
         _ => Color.FromArgb(0xD7, 0xD7, 0xD7)
     };
 

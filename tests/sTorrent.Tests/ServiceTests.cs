@@ -1,0 +1,216 @@
+using System.Text;
+using MonoTorrent.BEncoding;
+using MonoTorrent.Client;
+using sTorrent.Core;
+using Xunit;
+
+namespace sTorrent.Tests;
+
+/// <summary>TorrentService as the program starts it, on a throw-away data folder.</summary>
+public class ServiceTests : TestData
+{
+    private TorrentService? _service;
+    private readonly AppSettings _settings;
+
+    public ServiceTests()
+    {
+        _settings = AppSettings.Load();
+        _settings.UseDownloadDirectory = true;
+        _settings.DownloadDirectory = Path.Combine(Dir, "downloads");
+        _settings.EnableScrape = false;
+    }
+
+    public override void Dispose()
+    {
+        _service?.DisposeAsync().AsTask().Wait();
+        base.Dispose();
+    }
+
+    private async Task<TorrentService> StartAsync() => _service = await TorrentService.StartAsync(_settings);
+
+    private static async Task Until(Func<bool> condition)
+    {
+        for (int i = 0; i < 200 && !condition(); i++)
+            await Task.Delay(50);
+        Assert.True(condition());
+    }
+
+    /// <summary>A folder of two files and a .torrent made from it by TorrentMaker.</summary>
+    private async Task<(string Folder, string TorrentPath)> MakeTorrentAsync(string name)
+    {
+        string folder = Path.Combine(Dir, "source", name);
+        Directory.CreateDirectory(folder);
+        File.WriteAllBytes(Path.Combine(folder, "a.bin"), Enumerable.Range(0, 70000).Select(i => (byte)i).ToArray());
+        File.WriteAllText(Path.Combine(folder, "b.txt"), "второй файл " + name);
+        byte[] bytes = await TorrentMaker.CreateAsync(
+            new NewTorrentOptions { SourcePath = folder, Trackers = "http://tracker.test/announce", PieceLength = 16384 }, "tests");
+        string torrentPath = Path.Combine(Dir, name + ".torrent");
+        File.WriteAllBytes(torrentPath, bytes);
+        return (folder, torrentPath);
+    }
+
+    private async Task<TorrentItem> SeedAsync(string name)
+    {
+        var (folder, torrentPath) = await MakeTorrentAsync(name);
+        var item = await _service!.AddTorrentFileAsync(torrentPath,
+            new AddTorrentOptions { SavePath = TorrentMaker.SeedSavePath(folder), DataVerified = true, Label = "Seeds" });
+        await Until(() => item.State == TorrentState.Seeding);
+        return item;
+    }
+
+    [Fact]
+    public async Task MadeTorrentAddedWithVerifiedDataSeeds()
+    {
+        await StartAsync();
+        var item = await SeedAsync("Made");
+
+        Assert.True(item.IsComplete);
+        Assert.Equal("Made", item.Name);
+        Assert.Equal(2, item.Manager!.Files.Count);
+        Assert.Equal(["http://tracker.test/announce"], TorrentService.CurrentTrackers(item));
+        Assert.Equal("Раздача", item.StatusText);
+    }
+
+    [Fact]
+    public async Task MagnetLinkWaitsForMetadataAndIsNotAddedTwice()
+    {
+        await StartAsync();
+        const string magnet = "magnet:?xt=urn:btih:0123456789ABCDEF0123456789ABCDEF01234567&dn=Magnet%20Name&tr=http%3A%2F%2Ft.test%2Fannounce";
+
+        var item = await _service!.AddMagnetAsync(magnet, new AddTorrentOptions());
+
+        Assert.Equal("Magnet Name", item.Name);
+        Assert.Equal("0123456789ABCDEF0123456789ABCDEF01234567", item.InfoHash);
+        await Until(() => item.State == TorrentState.Metadata);
+        Assert.False(item.HasMetadata);
+        await Assert.ThrowsAsync<DuplicateTorrentException>(() => _service.AddMagnetAsync(magnet, new AddTorrentOptions()));
+    }
+
+    [Fact]
+    public async Task StartPauseStop()
+    {
+        await StartAsync();
+        var (_, torrentPath) = await MakeTorrentAsync("Empty");
+        // Saved elsewhere, so no data is there yet: the torrent downloads.
+        var item = await _service!.AddTorrentFileAsync(torrentPath, new AddTorrentOptions { Start = false });
+        Assert.Equal(TorrentState.Stopped, item.State);
+
+        await _service.StartAsync(item);
+        await Until(() => item.State == TorrentState.Downloading);
+        await _service.PauseAsync(item);
+        Assert.Equal(TorrentState.Paused, item.State);
+        await _service.StopAsync(item);
+        await Until(() => item.State == TorrentState.Stopped);
+        Assert.False(item.Record.Running);
+    }
+
+    [Fact]
+    public async Task RecheckFindsAChangedFile()
+    {
+        await StartAsync();
+        var item = await SeedAsync("Changed");
+        using (var stream = File.OpenWrite(Path.Combine(Dir, "source", "Changed", "a.bin")))
+            stream.WriteByte(0xFF);
+
+        await _service!.RecheckAsync(item);
+
+        await Until(() => item.State is not (TorrentState.Hashing or TorrentState.Stopping));
+        Assert.False(item.IsComplete);
+        Assert.True(item.Progress < 100);
+    }
+
+    [Fact]
+    public async Task RemoveKeepsTheDataAndNamesItsPaths()
+    {
+        await StartAsync();
+        var item = await SeedAsync("Removed");
+
+        Assert.Equal([Path.Combine(Dir, "source", "Removed")], TorrentService.GetDataPaths(item));
+        await _service!.RemoveAsync(item);
+
+        Assert.Empty(_service.Items);
+        Assert.True(File.Exists(Path.Combine(Dir, "source", "Removed", "a.bin")));
+        Assert.Empty(TorrentStore.Load().Torrents);
+    }
+
+    [Fact]
+    public async Task RestartRestoresTorrentsWithLabelsAndQueueOrder()
+    {
+        await StartAsync();
+        var first = await SeedAsync("First");
+        var (_, secondPath) = await MakeTorrentAsync("Second");
+        var second = await _service!.AddTorrentFileAsync(secondPath, new AddTorrentOptions { Label = "Movies\\Horror", Start = false });
+        await _service.MoveInQueueAsync([second], QueueMove.Top);
+        Assert.Equal(["Second", "First"], _service.Items.OrderBy(i => i.Record.QueueIndex).Select(i => i.Name));
+        await _service.DisposeAsync();
+
+        await StartAsync();
+
+        Assert.Equal(["Second", "First"], _service.Items.OrderBy(i => i.Record.QueueIndex).Select(i => i.Name));
+        Assert.Equal("Movies\\Horror", _service.Items.Single(i => i.Name == "Second").Label);
+        Assert.Contains("Movies\\Horror", _service.AllLabels());
+        await Until(() => _service.Items.Single(i => i.Name == "First").State == TorrentState.Seeding);
+    }
+
+    [Fact]
+    public async Task QueueRunsNoMoreThanMaxActiveTorrents()
+    {
+        _settings.MaxActiveTorrents = 1;
+        await StartAsync();
+        var (_, onePath) = await MakeTorrentAsync("One");
+        var (_, twoPath) = await MakeTorrentAsync("Two");
+        var one = await _service!.AddTorrentFileAsync(onePath, new AddTorrentOptions());
+        var two = await _service.AddTorrentFileAsync(twoPath, new AddTorrentOptions());
+
+        // The program's timer enforces the queue every second; hashing torrents wait for the next pass.
+        for (int i = 0; i < 100 && !(one.State == TorrentState.Downloading && two.State == TorrentState.Stopped); i++)
+        {
+            await _service.EnforceQueueAsync();
+            await Task.Delay(50);
+        }
+
+        Assert.Equal(TorrentState.Downloading, one.State);
+        Assert.Equal(TorrentState.Stopped, two.State);
+        Assert.True(two.IsQueued);
+        await _service.StopAsync(one);
+        await Until(() => two.State == TorrentState.Downloading);
+    }
+
+    [Fact]
+    public async Task TorrentFilesDropsACreationDateWrittenAsText()
+    {
+        var (_, torrentPath) = await MakeTorrentAsync("Dated");
+        var root = BEncodedValue.Decode<BEncodedDictionary>(File.ReadAllBytes(torrentPath));
+        root["creation date"] = (BEncodedString)"yesterday";
+        byte[] broken = root.Encode();
+        Assert.ThrowsAny<Exception>(() => MonoTorrent.Torrent.Load(broken));
+
+        var torrent = TorrentFiles.Load(broken, out byte[] clean);
+
+        Assert.Equal("Dated", torrent.Name);
+        Assert.False(BEncodedValue.Decode<BEncodedDictionary>(clean).ContainsKey("creation date"));
+        Assert.Throws<InvalidDataException>(() => TorrentFiles.Load(Encoding.ASCII.GetBytes("li1ee"), out _));
+    }
+
+    [Fact]
+    public void TorrentLayoutAsksAFolderOnlyForASingleFileList()
+    {
+        static byte[] Torrent(string info) => Encoding.ASCII.GetBytes("d4:info" + info + "e");
+
+        Assert.Equal("Sh_w", TorrentLayout.OwnFolderName(Torrent("d5:filesld6:lengthi1e4:pathl1:aeee4:name4:Sh/we")));
+        Assert.Null(TorrentLayout.OwnFolderName(Torrent("d5:filesld6:lengthi1e4:pathl1:aeed6:lengthi1e4:pathl1:beee4:name4:Showe")));
+        Assert.Null(TorrentLayout.OwnFolderName(Torrent("d6:lengthi1e4:name4:Showe")));
+        Assert.Null(TorrentLayout.OwnFolderName(Encoding.ASCII.GetBytes("not bencoding")));
+        Assert.Equal("_", TorrentLayout.SafeFolderName(". ."));
+    }
+
+    [Fact]
+    public void PeerDisplayNamesClientsAndMasksKeys()
+    {
+        Assert.Equal("qBittorrent 4.6.5", PeerDisplay.ClientName(Encoding.ASCII.GetBytes("-qB4650-abcdefghijkl"), ""));
+        Assert.Equal("BitTorrent 7.4.3", PeerDisplay.ClientName(Encoding.ASCII.GetBytes("M7-4-3--abcdefghijkl"), ""));
+        Assert.Equal("ZZ", PeerDisplay.ClientName(Encoding.ASCII.GetBytes("-ZZ!!!!-abcdefghijkl"), ""));
+        Assert.Equal("http://t/announce?passkey=•••&x=1", PeerDisplay.MaskTracker("http://t/announce?passkey=abc&x=1"));
+        Assert.Equal("http://t/•••/announce", PeerDisplay.MaskTracker("http://t/0123456789abcdef0123456789abcdef/announce"));
+    }
+}
