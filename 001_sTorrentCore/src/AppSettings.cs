@@ -7,7 +7,8 @@ public sealed class UiState
 {
     public List<string>? Columns { get; set; }
     public Dictionary<string, int> ColumnWidths { get; set; } = new();
-    public string SortColumn { get; set; } = "";
+    /// <summary>The list sorts by date added until a column is clicked.</summary>
+    public string SortColumn { get; set; } = "Added";
     public bool SortDescending { get; set; }
     public string SettingsPage { get; set; } = "";
 
