@@ -105,18 +105,15 @@ internal sealed partial class MainForm
     }
 
     /// <summary>Enter, Del and Shift+Del in the list, as the list's menu shows them.</summary>
-    protected override void OnKeyDown(KeyEventArgs e)
+    protected override bool ProcessCmdKey(ref Message msg, Keys keyData)
     {
-        base.OnKeyDown(e);
-        if (!_list.Focused)
-            return;
-        if (e.KeyCode == Keys.Enter)
-            OnOpenFolderClick(this, e);
-        else if (e.KeyCode == Keys.Delete)
-            RemoveSelected(deleteData: e.Shift);
+        if (!_list.ContainsFocus || keyData is not (Keys.Enter or Keys.Delete or (Keys.Shift | Keys.Delete)))
+            return base.ProcessCmdKey(ref msg, keyData);
+        if (keyData == Keys.Enter)
+            OnOpenFolderClick(this, EventArgs.Empty);
         else
-            return;
-        e.Handled = true;
+            RemoveSelected(deleteData: keyData != Keys.Delete);
+        return true;
     }
 
     private void OnRecheckClick(object? sender, EventArgs e) => ForSelected(t => _service!.RecheckAsync(t));

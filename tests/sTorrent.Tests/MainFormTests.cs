@@ -7,13 +7,13 @@ using Xunit;
 namespace sTorrent.Tests;
 
 /// <summary>The main window as Program creates it, on a throw-away data folder.</summary>
-public class MainFormTests : TestData
+public abstract class WindowTests : TestData
 {
     private static readonly Type MainFormType = Type.GetType("sTorrent.MainForm, sTorrent", throwOnError: true)!;
 
     protected readonly AppSettings Settings;
 
-    public MainFormTests()
+    protected WindowTests()
     {
         // xunit runs a shadow copy of the program; the Windows API stand-in has to sit beside it.
         string copy = Path.Combine(Path.GetDirectoryName(MainFormType.Assembly.Location)!, "libstwin32.so");
@@ -44,13 +44,35 @@ public class MainFormTests : TestData
         Assert.True(condition());
     }
 
-    /// <summary>Opens the window on its own UI thread, runs the body once the engine is up, then exits through the menu's path.</summary>
+    /// <summary>
+    /// One UI thread for every window of the run: Mono's WinForms keeps to the thread that
+    /// started it.
+    /// </summary>
+    private static readonly Lazy<Control> UiThread = new(() =>
+    {
+        var ready = new TaskCompletionSource<Control>();
+        var thread = new Thread(() =>
+        {
+            var marshal = new Control();
+            marshal.CreateControl();
+            ready.SetResult(marshal);
+            Application.Run();
+        }) { IsBackground = true };
+        thread.SetApartmentState(ApartmentState.STA);
+        thread.Start();
+        return ready.Task.Result;
+    });
+
+    /// <summary>Opens the window, runs the body once the engine is up, then exits through the menu's path.</summary>
     protected void OnWindow(string[] args, Func<Form, Task> body)
     {
         Exception? failure = null;
-        var thread = new Thread(() =>
+        var closed = new TaskCompletionSource<bool>();
+        UiThread.Value.BeginInvoke(new Action(() =>
         {
             var form = (Form)Activator.CreateInstance(MainFormType, Settings, args)!;
+            // Mono disposes the hidden window on the second Close without raising FormClosed.
+            form.Disposed += (_, _) => closed.TrySetResult(true);
             form.Shown += async (_, _) =>
             {
                 try
@@ -64,11 +86,9 @@ public class MainFormTests : TestData
                 }
                 Call(form, "ExitApplication");
             };
-            Application.Run(form);
-        });
-        thread.SetApartmentState(ApartmentState.STA);
-        thread.Start();
-        Assert.True(thread.Join(TimeSpan.FromSeconds(60)), "the window did not close");
+            form.Show();
+        }));
+        Assert.True(closed.Task.Wait(TimeSpan.FromSeconds(60)), "the window did not close");
         if (failure != null)
             throw new Xunit.Sdk.XunitException(failure.ToString());
     }
@@ -85,6 +105,12 @@ public class MainFormTests : TestData
         File.WriteAllBytes(torrentPath, bytes);
         return torrentPath;
     }
+}
+
+/// <summary>The window at start, and its commands, each as its menu item, button or handler runs it.</summary>
+public class MainFormTests : WindowTests
+{
+    public MainFormTests() => Settings.ShowTrayIcon = false;
 
     [Fact]
     public void WindowListsTheTorrentsTheServiceHolds()
@@ -109,4 +135,273 @@ public class MainFormTests : TestData
         Assert.NotNull(AppSettings.Load().Ui.WindowBounds);
         Assert.Equal("Docs", Assert.Single(TorrentStore.Load().Torrents).Label);
     }
+
+    /// <summary>Adds a torrent made from its own folder, with its data in place when seeded.</summary>
+    private async Task<TorrentItem> AddAsync(Form form, string name, bool seeded = false, string label = "")
+    {
+        string torrentPath = AddEarlierTorrent(name);
+        var item = await Service(form).AddTorrentFileAsync(torrentPath, new AddTorrentOptions
+        {
+            SavePath = seeded ? Path.Combine(Dir, "source") : null, DataVerified = seeded, Label = label,
+        });
+        await Until(() => item.State == (seeded ? TorrentState.Seeding : TorrentState.Downloading));
+        return item;
+    }
+
+    private static void Select(Form form, params TorrentItem[] items)
+    {
+        Call(form, "RefreshAll");
+        foreach (ListViewItem row in List(form).Items)
+            row.Selected = items.Contains(row.Tag);
+    }
+
+    private static void Click(Form form, string handler) => Call(form, handler, form, EventArgs.Empty);
+
+    /// <summary>Answers the next modal dialog the window opens.</summary>
+    private static void Answer(Action<Form> answer)
+    {
+        var timer = new System.Windows.Forms.Timer { Interval = 100 };
+        timer.Tick += (_, _) =>
+        {
+            if (Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal) is not { } dialog)
+                return;
+            timer.Dispose();
+            answer(dialog);
+        };
+        timer.Start();
+    }
+
+    private static IEnumerable<Control> All(Control parent) =>
+        parent.Controls.Cast<Control>().SelectMany(c => All(c).Prepend(c));
+
+    [Fact]
+    public void StartPauseStopAndForceStartActOnTheSelection() => OnWindow([], async form =>
+    {
+        var item = await AddAsync(form, "One");
+        Select(form, item);
+
+        Click(form, "OnPauseClick");
+        await Until(() => item.State == TorrentState.Paused);
+        Click(form, "OnStopClick");
+        await Until(() => item.State == TorrentState.Stopped);
+        Click(form, "OnStartClick");
+        await Until(() => item.State == TorrentState.Downloading);
+        Click(form, "OnForceStartClick");
+        await Until(() => item.Record.ForceStart);
+        Assert.StartsWith("[П]", item.StatusText);
+    });
+
+    [Fact]
+    public void StopAllAndStartAllActOnEveryTorrent() => OnWindow([], async form =>
+    {
+        var one = await AddAsync(form, "One");
+        var two = await AddAsync(form, "Two", seeded: true);
+
+        Click(form, "OnStopAllClick");
+        await Until(() => one.State == TorrentState.Stopped && two.State == TorrentState.Stopped);
+        Click(form, "OnStartAllClick");
+        await Until(() => one.State == TorrentState.Downloading && two.State == TorrentState.Seeding);
+    });
+
+    [Fact]
+    public void QueueButtonsMoveTheSelection() => OnWindow([], async form =>
+    {
+        var one = await AddAsync(form, "One");
+        var two = await AddAsync(form, "Two");
+        var three = await AddAsync(form, "Three");
+        Select(form, three);
+
+        Click(form, "OnQueueUpClick");
+        await Until(() => three.QueuePosition == 2);
+        Click(form, "OnQueueTopClick");
+        await Until(() => three.QueuePosition == 1 && one.QueuePosition == 2 && two.QueuePosition == 3);
+        Click(form, "OnQueueBottomClick");
+        await Until(() => three.QueuePosition == 3);
+    });
+
+    [Fact]
+    public void RemoveKeepsTheDataAndRemoveWithDataDeletesIt() => OnWindow([], async form =>
+    {
+        var kept = await AddAsync(form, "Kept", seeded: true);
+        var deleted = await AddAsync(form, "Deleted", seeded: true);
+
+        // Nothing selected: nothing happens.
+        Select(form);
+        Click(form, "OnRemoveClick");
+        Assert.Equal(2, Service(form).Items.Count);
+
+        Select(form, kept);
+        Click(form, "OnRemoveClick");
+        await Until(() => !Service(form).Items.Contains(kept));
+        Assert.True(Directory.Exists(Path.Combine(Dir, "source", "Kept")));
+
+        Select(form, deleted);
+        Click(form, "OnRemoveWithDataClick");
+        await Until(() => Service(form).Items.Count == 0 && !Directory.Exists(Path.Combine(Dir, "source", "Deleted")));
+    });
+
+    [Fact]
+    public void RecheckFindsAChangedFile() => OnWindow([], async form =>
+    {
+        var item = await AddAsync(form, "Checked", seeded: true);
+        File.WriteAllText(Path.Combine(Dir, "source", "Checked", "file.txt"), "changed data!!!");
+        Select(form, item);
+
+        Click(form, "OnRecheckClick");
+
+        await Until(() => item.State is TorrentState.Downloading or TorrentState.Stopped && !item.IsComplete);
+    });
+
+    [Fact]
+    public void HideTakesTorrentsOutOfTheListAndBack() => OnWindow([], async form =>
+    {
+        var item = await AddAsync(form, "Hidden");
+        Select(form, item);
+
+        Click(form, "OnHideClick");
+        Assert.True(item.Hidden);
+        Call(form, "RefreshAll");
+        Assert.Empty(List(form).Items);
+
+        // The Hidden category shows it, and the same command brings it back.
+        var sidebar = Field<TreeView>(form, "_sidebar");
+        sidebar.SelectedNode = sidebar.Nodes[0].Nodes.Cast<TreeNode>().Last();
+        Select(form, item);
+        Click(form, "OnHideClick");
+        Assert.False(item.Hidden);
+    });
+
+    [Fact]
+    public void CopyMagnetPutsTheLinkOnTheClipboard() => OnWindow([], async form =>
+    {
+        var item = await AddAsync(form, "Linked");
+        Select(form, item);
+
+        Click(form, "OnCopyMagnetClick");
+
+        Assert.Equal("magnet:?xt=urn:btih:" + item.InfoHash + "&dn=Linked", Clipboard.GetText());
+    });
+
+    [Fact]
+    public void LabelMenuSetsTheLabelAndMoveToLabelFolderMovesTheData() => OnWindow([], async form =>
+    {
+        Settings.UseLabelFolders = true;
+        var item = await AddAsync(form, "Labelled", seeded: true, label: "Old");
+        await AddAsync(form, "Other", label: "Music");
+        Select(form, item);
+
+        Call(form, "OnTorrentMenuOpening", form, new System.ComponentModel.CancelEventArgs());
+        var labels = Field<ToolStripMenuItem>(form, "_tmLabel").DropDownItems.Cast<ToolStripItem>().ToList();
+        Assert.Equal(["Без метки", "Music", "Old"], labels.Take(3).Select(i => i.Text));
+        labels[1].PerformClick();
+        await Until(() => item.Label == "Music");
+
+        Click(form, "OnMoveToLabelClick");
+        await Until(() => File.Exists(Path.Combine(Dir, "downloads", "Music", "Labelled", "file.txt")));
+    });
+
+    [Fact]
+    public void TorrentMenuStaysClosedWithoutASelection() => OnWindow([], async form =>
+    {
+        await AddAsync(form, "Any");
+        Select(form);
+        var opening = new System.ComponentModel.CancelEventArgs();
+
+        Call(form, "OnTorrentMenuOpening", form, opening);
+
+        Assert.True(opening.Cancel);
+    });
+
+    [Fact]
+    public void PropertiesAreAppliedToTheTorrent() => OnWindow([], async form =>
+    {
+        var item = await AddAsync(form, "Limited");
+        Select(form, item);
+        Answer(dialog =>
+        {
+            All(dialog).OfType<NumericUpDown>().First().Value = 50;
+            dialog.DialogResult = DialogResult.OK;
+        });
+
+        Click(form, "OnPropertiesClick");
+
+        await Until(() => item.Record.MaxUploadKBps == 50);
+    });
+
+    [Fact]
+    public void AddByLinkTakesAMagnetAndRefusesOtherText() => OnWindow([], async form =>
+    {
+        const string magnet = "magnet:?xt=urn:btih:0123456789ABCDEF0123456789ABCDEF01234567&dn=From+Link";
+        Answer(dialog =>
+        {
+            All(dialog).OfType<TextBox>().Single().Text = magnet;
+            dialog.DialogResult = DialogResult.OK;
+        });
+        Click(form, "OnAddUrlClick");
+        await Until(() => Service(form).Items.Any(i => i.Name == "From Link"));
+
+        string? warning = null;
+        Answer(dialog =>
+        {
+            All(dialog).OfType<TextBox>().Single().Text = "no link";
+            dialog.DialogResult = DialogResult.OK;
+            Answer(box => { warning = All(box).OfType<Label>().FirstOrDefault(l => l.Text.Length > 0)?.Text ?? box.Text; box.Close(); });
+        });
+        Click(form, "OnAddUrlClick");
+        await Until(() => warning != null);
+        Assert.Single(Service(form).Items);
+    });
+
+    [Fact]
+    public void TorrentFileOnTheCommandLineIsAdded()
+    {
+        string torrentPath = AddEarlierTorrent("Argument");
+        OnWindow([torrentPath], async form =>
+        {
+            await Until(() => Service(form).Items.Any(i => i.Name == "Argument"));
+            Assert.Equal(AppPaths.TorrentFilesDirectory, Path.GetDirectoryName(TorrentService_TorrentCopy(form)));
+        });
+    }
+
+    private static string TorrentService_TorrentCopy(Form form) =>
+        Path.Combine(AppPaths.TorrentFilesDirectory, Service(form).Items[0].Record.TorrentFile!);
+
+    [Fact]
+    public void TraySpeedMenuSetsTheGlobalLimit() => OnWindow([], async form =>
+    {
+        var menu = Field<ToolStripMenuItem>(form, "_trayDownLimit");
+        Click(form, "OnTrayDownLimitOpening");
+        Assert.True(((ToolStripMenuItem)menu.DropDownItems[0]).Checked);
+
+        menu.DropDownItems.Cast<ToolStripItem>().Single(i => i.Text == "100 КБ/с").PerformClick();
+
+        await Until(() => Settings.MaxDownloadKBps == 100 && Service(form).EffectiveDownloadKBps == 100);
+        Assert.Equal(100, AppSettings.Load().MaxDownloadKBps);
+    });
+
+    [Fact]
+    public void CloseHidesToTrayAndTheTrayBringsTheWindowBack() => OnWindow([], async form =>
+    {
+        Settings.CloseToTray = true;
+        form.Close();
+        await Until(() => !form.Visible);
+        Assert.True(Field<NotifyIcon>(form, "_tray").Visible);
+
+        Click(form, "OnTrayOpenClick");
+
+        Assert.True(form.Visible);
+        Assert.False(Field<NotifyIcon>(form, "_tray").Visible);
+    });
+
+    [Fact]
+    public void DoubleClickFollowsTheSettingForDownloads() => OnWindow([], async form =>
+    {
+        Settings.DoubleClickDownloading = DoubleClickAction.StartStop;
+        var item = await AddAsync(form, "Clicked");
+        Select(form, item);
+
+        Click(form, "OnListDoubleClick");
+
+        await Until(() => item.State == TorrentState.Stopped);
+    });
 }
