@@ -17,7 +17,7 @@ internal static class Program
             // Перезапуск после обновления — новый процесс запускается уже после выхода из цикла сообщений.
             string? path = Environment.ProcessPath;
             if (path is not null)
-                Process.Start(new ProcessStartInfo(path) { UseShellExecute = false });
+                Process.Start(new ProcessStartInfo(path) { UseShellExecute = false, Arguments = RestartArguments });
         }
     }
 
@@ -50,6 +50,10 @@ internal static class Program
         };
         Application.Run(form);
     }
+
+    /// <summary>Under Mono the process is the runtime itself, which is told the program to run.</summary>
+    private static string RestartArguments =>
+        Type.GetType("Mono.Runtime") != null ? $"\"{typeof(Program).Assembly.Location}\"" : "";
 
     private static bool _showingError;
 

@@ -12,6 +12,7 @@ public abstract class WindowTests : TestData
     private static readonly Type MainFormType = Type.GetType("sTorrent.MainForm, sTorrent", throwOnError: true)!;
 
     protected readonly AppSettings Settings;
+    protected static Exception? AnswerFailure;
 
     protected WindowTests()
     {
@@ -66,6 +67,7 @@ public abstract class WindowTests : TestData
     /// <summary>Opens the window, runs the body once the engine is up, then exits through the menu's path.</summary>
     protected void OnWindow(string[] args, Func<Form, Task> body)
     {
+        AnswerFailure = null;
         Exception? failure = null;
         var closed = new TaskCompletionSource<bool>();
         UiThread.Value.BeginInvoke(new Action(() =>
@@ -89,8 +91,8 @@ public abstract class WindowTests : TestData
             form.Show();
         }));
         Assert.True(closed.Task.Wait(TimeSpan.FromSeconds(60)), "the window did not close");
-        if (failure != null)
-            throw new Xunit.Sdk.XunitException(failure.ToString());
+        if ((failure ?? AnswerFailure) is { } error)
+            throw new Xunit.Sdk.XunitException(error.ToString());
     }
 
     /// <summary>A torrent the service holds from an earlier run: a folder of one file, seeded.</summary>
@@ -166,7 +168,8 @@ public class MainFormTests : WindowTests
             if (Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal) is not { } dialog)
                 return;
             timer.Dispose();
-            answer(dialog);
+            try { answer(dialog); }
+            catch (Exception ex) { AnswerFailure = ex; dialog.Close(); }
         };
         timer.Start();
     }
@@ -404,4 +407,98 @@ public class MainFormTests : WindowTests
 
         await Until(() => item.State == TorrentState.Stopped);
     });
+
+    private static T Private<T>(object owner, string name) =>
+        (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(owner)!;
+
+    [Fact]
+    public void CreatedTorrentIsSavedBesideItsSourceAndSeeded() => OnWindow([], async form =>
+    {
+        string folder = Path.Combine(Dir, "source", "Made");
+        Directory.CreateDirectory(folder);
+        File.WriteAllText(Path.Combine(folder, "a.txt"), "made by the form");
+        Click(form, "OnCreateTorrentClick");
+        var creator = Field<Form>(form, "_createTorrentForm");
+
+        // An empty source is refused before anything is asked.
+        string? refused = null;
+        Answer(box => { refused = box.Text; box.Close(); });
+        Private<Button>(creator, "_create").PerformClick();
+        await Until(() => refused != null);
+
+        Private<TextBox>(creator, "_source").Text = folder;
+        Private<TextBox>(creator, "_trackers").Text = "http://tracker.test/announce";
+        Private<TextBox>(creator, "_comment").Text = "made here";
+        Answer(save => save.AcceptButton!.PerformClick());
+        Private<Button>(creator, "_create").PerformClick();
+
+        var item = default(TorrentItem);
+        await Until(() => (item = Service(form).Items.FirstOrDefault(i => i.Name == "Made")) is { State: TorrentState.Seeding });
+        var torrent = MonoTorrent.Torrent.Load(File.ReadAllBytes(Path.Combine(Dir, "source", "Made.torrent")));
+        Assert.Equal("made here", torrent.Comment);
+        Assert.Equal("http://tracker.test/announce", torrent.AnnounceUrls[0][0]);
+        Assert.Equal(item!.InfoHash, torrent.InfoHashes.V1OrV2.ToHex());
+    });
+
+    [Fact]
+    public void FoldersPageRefusesARelativeFolderAndSavesAFullOne() => OnWindow([], async form =>
+    {
+        string? refused = null;
+        string chosen = Path.Combine(Dir, "chosen");
+        Answer(dialog =>
+        {
+            var tree = All(dialog).OfType<TreeView>().Single();
+            tree.SelectedNode = tree.Nodes.Cast<TreeNode>().Single(n => n.Name == "Folders");
+            var page = All(dialog).Single(c => c.GetType().Name == "FoldersPage");
+            Private<CheckBox>(page, "_useDownload").Checked = true;
+            Private<TextBox>(page, "_download").Text = "relative";
+            Answer(box =>
+            {
+                refused = box.Text;
+                box.Close();
+                Private<TextBox>(page, "_download").Text = " " + chosen + " ";
+                Private<CheckBox>(page, "_labelFolders").Checked = true;
+                Private<Button>(dialog, "_ok").PerformClick();
+            });
+            Private<Button>(dialog, "_ok").PerformClick();
+        });
+
+        Click(form, "OnSettingsClick");
+
+        Assert.NotNull(refused);
+        var saved = AppSettings.Load();
+        Assert.True(saved.UseDownloadDirectory && saved.UseLabelFolders);
+        Assert.Equal(chosen, saved.DownloadDirectory);
+        Assert.Equal(chosen, Service(form).ResolveSavePath(""));
+        await Task.CompletedTask;
+    });
+
+    [Fact]
+    public void UpdateCheckRefusesAnUnsignedManifest()
+    {
+        string installed = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "unins000.exe");
+        string source = Path.Combine(Dir, "update");
+        Directory.CreateDirectory(source);
+        File.WriteAllText(Path.Combine(source, "latest.json"),
+            """{"version":"99.0.0","file":"setup.exe","sha256":"AAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAA","size":10}""");
+        File.WriteAllText(installed, "");
+        Environment.SetEnvironmentVariable("STORRENT_UPDATE_URL", source);
+        try
+        {
+            OnWindow([], async form =>
+            {
+                bool answered = false;
+                Answer(box => { answered = true; box.Close(); });
+                Click(form, "OnCheckUpdatesClick");
+                for (int i = 0; i < 300 && !answered; i++)
+                    await Task.Delay(100);
+                Assert.Contains(Log.Snapshot(), e => e.Message.EndsWith("описание обновления не прошло проверку подписи (нет подписи)"));
+            });
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("STORRENT_UPDATE_URL", null);
+            File.Delete(installed);
+        }
+    }
 }
