@@ -35,8 +35,10 @@ namespace sTorrent
             Text = AppTitle;
             SetupIcons();
             BuildSidebar();
-            BuildDetails();
+            // Before BuildDetails, which copies the log so far into the Log tab: what SetupUpdates
+            // logs then reaches the tab too.
             SetupUpdates();
+            BuildDetails();
             SetupTray();
             RestoreWindowState();
             // The UI stays disabled until OnShown has started the engine; only the File menu stays
