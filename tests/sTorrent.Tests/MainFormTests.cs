@@ -362,12 +362,10 @@ public class MainFormTests : WindowTests
         OnWindow([torrentPath], async form =>
         {
             await Until(() => Service(form).Items.Any(i => i.Name == "Argument"));
-            Assert.Equal(AppPaths.TorrentFilesDirectory, Path.GetDirectoryName(TorrentService_TorrentCopy(form)));
+            // The service keeps its own copy of the .torrent.
+            Assert.True(File.Exists(Path.Combine(AppPaths.TorrentFilesDirectory, Service(form).Items[0].Record.TorrentFile!)));
         });
     }
-
-    private static string TorrentService_TorrentCopy(Form form) =>
-        Path.Combine(AppPaths.TorrentFilesDirectory, Service(form).Items[0].Record.TorrentFile!);
 
     [Fact]
     public void TraySpeedMenuSetsTheGlobalLimit() => OnWindow([], async form =>
