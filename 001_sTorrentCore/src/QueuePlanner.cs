@@ -42,12 +42,15 @@ public static class QueuePlanner
         // Paused entries use slots first. Example: MaxActive 3 with 2 paused leaves 1 slot.
         var active = paused.Count;
         var downloads = paused.Count(e => !e.Complete);
+        // They stay as they are: kept in the set, so the queue does not stop them, and out of the
+        // regular entries, so they take no second slot.
+        run.UnionWith(paused.Select(e => e.Item));
 
         // Forced entries are added without touching the counters, so they never use up slots.
         foreach (var e in eligible.Where(e => e.Force))
             if (mode != TransferMode.SeedOnly || e.Complete) run.Add(e.Item);
 
-        var regular = eligible.Where(e => !e.Force).ToList();
+        var regular = eligible.Where(e => !e.Force && !e.Paused).ToList();
         var seeds = regular.Where(e => e.Complete).ToList();
         // In SeedOnly mode, incomplete regular entries are never started.
         var leeches = mode == TransferMode.SeedOnly ? new List<QueueEntry<T>>()

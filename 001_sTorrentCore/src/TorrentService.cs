@@ -599,6 +599,14 @@ public sealed class TorrentService : IAsyncDisposable
         // The argument is false, so the hash check does not start the torrent afterwards; the
         // queue decides.
         await item.Manager.HashCheckAsync(false);
+        // A finished torrent whose data the check found damaged forgets its completion the same
+        // way, so it is downloaded and completed again.
+        if (item.Manager.HashChecked && item.Record.CompletedOn != null && !item.IsComplete)
+        {
+            item.Record.CompletedOn = null;
+            item.Record.CompletedFilesMap = null;
+            SaveState();
+        }
 
         await EnforceQueueAsync();
     }

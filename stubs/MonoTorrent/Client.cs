@@ -429,6 +429,7 @@ namespace MonoTorrent.Client
                 throw new InvalidOperationException("A hash check needs a stopped torrent.");
             Error = null;
             if (!await CheckAsync() || State != TorrentState.Hashing) return;
+            _engine.SaveFastResume(this);
             if (autoStart) SetRunningState();
             else SetState(TorrentState.Stopped);
         }

@@ -143,7 +143,7 @@ public class CoreRulesTests : TestData
         Assert.Empty(QueuePlanner.PlanRunning(entries, new QueueLimits(0, 0, false), TransferMode.Stopped));
 
         QueueEntry<string>[] paused = [new("p", true, false, false, 0, Paused: true), new("d", true, false, false, 1)];
-        Assert.Empty(QueuePlanner.PlanRunning(paused, new QueueLimits(1, 0, false), TransferMode.Normal));
+        Assert.Equal(["p"], QueuePlanner.PlanRunning(paused, new QueueLimits(1, 0, false), TransferMode.Normal));
     }
 
     [Fact]

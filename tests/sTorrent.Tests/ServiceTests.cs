@@ -105,18 +105,25 @@ public class ServiceTests : TestData
     }
 
     [Fact]
-    public async Task RecheckFindsAChangedFile()
+    public async Task RecheckThatFindsDamageForgetsCompletionAcrossARestart()
     {
         await StartAsync();
         var item = await SeedAsync("Changed");
+        await _service!.StopAsync(item);
+        Assert.NotNull(item.Record.CompletedOn);
         using (var stream = File.OpenWrite(Path.Combine(Dir, "source", "Changed", "a.bin")))
             stream.WriteByte(0xFF);
 
-        await _service!.RecheckAsync(item);
+        await _service.RecheckAsync(item);
 
-        await Until(() => item.State is not (TorrentState.Hashing or TorrentState.Stopping));
-        Assert.False(item.IsComplete);
+        Assert.Equal(TorrentState.Stopped, item.State);
         Assert.True(item.Progress < 100);
+        Assert.Null(item.Record.CompletedOn);
+        await _service.DisposeAsync();
+        await StartAsync();
+        var restored = _service.Items.Single();
+        Assert.Null(restored.Record.CompletedOn);
+        Assert.True(restored.Progress < 100);
     }
 
     [Fact]
@@ -172,6 +179,11 @@ public class ServiceTests : TestData
         Assert.Equal(TorrentState.Downloading, one.State);
         Assert.Equal(TorrentState.Stopped, two.State);
         Assert.True(two.IsQueued);
+        // A paused torrent stays paused and keeps its slot.
+        await _service.PauseAsync(one);
+        await _service.EnforceQueueAsync();
+        Assert.Equal(TorrentState.Paused, one.State);
+        Assert.Equal(TorrentState.Stopped, two.State);
         await _service.StopAsync(one);
         await Until(() => two.State == TorrentState.Downloading);
     }
