@@ -21,6 +21,9 @@ public sealed class UiState
     public bool ShowStatus { get; set; } = true;
     public bool ShowSidebar { get; set; } = true;
     public bool ShowDetails { get; set; } = true;
+    /// <summary>Where the torrent creator last chose its source from, and last saved a .torrent.</summary>
+    public string? CreateTorrentSourceFolder { get; set; }
+    public string? CreateTorrentSaveFolder { get; set; }
 }
 
 /// <summary>

@@ -164,6 +164,13 @@ internal sealed partial class MainForm
     /// <summary>Fills the label submenu: no label, every known label, and a new one.</summary>
     private void OnTorrentMenuOpening(object? sender, CancelEventArgs e)
     {
+        // A right-click on the column header opens the columns menu instead.
+        if (_list.HeaderContains(Cursor.Position))
+        {
+            e.Cancel = true;
+            _columnsMenu.Show(Cursor.Position);
+            return;
+        }
         var items = _list.SelectedTorrents.ToArray();
         if (_service == null || items.Length == 0)
         {

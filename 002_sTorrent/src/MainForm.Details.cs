@@ -31,5 +31,33 @@ namespace sTorrent
         /// <summary>Data format of the selected TorrentItem[] dragged from the list onto a label.</summary>
         private const string DragFormat = "sTorrent.TorrentItems";
         private Updates.UpdateInfo? _readyUpdate;
+
+        /// <summary>The list header's menu: one checked item per column; the name column always stays.</summary>
+        private void SetupColumnsMenu()
+        {
+            foreach (var column in TorrentListView.AllColumns)
+                _columnsMenu.Items.Add(new ToolStripMenuItem(column.MenuTitle, null, OnColumnsMenuClick)
+                {
+                    Tag = column.Key,
+                    Enabled = column.Key != "Name",
+                });
+            _columnsMenu.Opening += (_, _) =>
+            {
+                foreach (ToolStripMenuItem item in _columnsMenu.Items)
+                    item.Checked = _list.VisibleColumns.Any(c => c.Key == (string)item.Tag!);
+            };
+        }
+
+        /// <summary>Shows or hides the column; the window state keeps the choice.</summary>
+        private void OnColumnsMenuClick(object? sender, EventArgs e)
+        {
+            string key = (string)((ToolStripItem)sender!).Tag!;
+            _list.SaveColumns(_settings.Ui);
+            var columns = _settings.Ui.Columns!;
+            if (!columns.Remove(key))
+                columns.Add(key);
+            _list.SetupColumns(_settings.Ui);
+            RefreshList();
+        }
     }
 }

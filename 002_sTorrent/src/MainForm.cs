@@ -40,6 +40,7 @@ namespace sTorrent
             SetupUpdates();
             BuildDetails();
             SetupTray();
+            SetupColumnsMenu();
             RestoreWindowState();
             // The UI stays disabled until OnShown has started the engine; only the File menu stays
             // usable.

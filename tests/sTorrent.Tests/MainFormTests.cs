@@ -1,4 +1,5 @@
 using System.Reflection;
+using System.Drawing;
 using System.Windows.Forms;
 using MonoTorrent.Client;
 using sTorrent.Core;
@@ -316,6 +317,41 @@ public class MainFormTests : WindowTests
     });
 
     [Fact]
+    public void HeaderMenuShowsAHiddenColumnAndTheWindowStateKeepsIt()
+    {
+        OnWindow([], async form =>
+        {
+            Select(form, await AddAsync(form, "Any"));
+            var list = List(form);
+            var menu = Field<ContextMenuStrip>(form, "_columnsMenu");
+            var opening = new System.ComponentModel.CancelEventArgs();
+            try
+            {
+                // The rows keep the torrent menu.
+                Cursor.Position = list.PointToScreen(list.Items[0].Bounds.Location + new Size(5, 5));
+                Call(form, "OnTorrentMenuOpening", form, opening);
+                Assert.False(opening.Cancel || menu.Visible);
+
+                Cursor.Position = list.PointToScreen(new Point(5, 5));
+                Call(form, "OnTorrentMenuOpening", form, opening);
+            }
+            finally
+            {
+                Cursor.Position = Point.Empty;
+            }
+            Assert.True(opening.Cancel && menu.Visible);
+            var items = menu.Items.Cast<ToolStripMenuItem>().ToList();
+            Assert.False(items[0].Enabled);
+            items.Single(i => i.Text == "Трекер").PerformClick();
+            menu.Close();
+
+            Assert.Contains(list.Columns.Cast<ColumnHeader>(), h => h.Text == "Трекер");
+        });
+
+        Assert.Contains("Tracker", AppSettings.Load().Ui.Columns!);
+    }
+
+    [Fact]
     public void PropertiesAreAppliedToTheTorrent() => OnWindow([], async form =>
     {
         var item = await AddAsync(form, "Limited");
@@ -437,6 +473,51 @@ public class MainFormTests : WindowTests
         Assert.Equal("http://tracker.test/announce", torrent.AnnounceUrls[0][0]);
         Assert.Equal(item!.InfoHash, torrent.InfoHashes.V1OrV2.ToHex());
     });
+
+    [Fact]
+    public void CreatorStartsItsDialogsWhereTheLastSourceWasChosenAndTheLastTorrentSaved()
+    {
+        string share = Path.Combine(Dir, "share"), output = Path.Combine(Dir, "out");
+        foreach (var name in new[] { "First", "Second" })
+        {
+            Directory.CreateDirectory(Path.Combine(share, name));
+            File.WriteAllText(Path.Combine(share, name, "a.txt"), name);
+        }
+        Directory.CreateDirectory(output);
+        void ChooseFolder(Form creator) => All(creator).OfType<Button>().Single(b => b.Text == "Папка…").PerformClick();
+
+        OnWindow([], async form =>
+        {
+            Click(form, "OnCreateTorrentClick");
+            var creator = Field<Form>(form, "_createTorrentForm");
+            Private<TextBox>(creator, "_source").Text = Path.Combine(share, "First");
+            Answer(folders => All(folders).OfType<Button>().Single(b => b.Text == "OK").PerformClick());
+            ChooseFolder(creator);
+            Answer(save =>
+            {
+                All(save).OfType<ComboBox>().Single(c => c.Text == "First.torrent").Text = Path.Combine(output, "First.torrent");
+                save.AcceptButton!.PerformClick();
+            });
+            Private<Button>(creator, "_create").PerformClick();
+            await Until(() => Service(form).Items.Any(i => i.Name == "First"));
+            creator.Close();
+
+            Click(form, "OnCreateTorrentClick");
+            creator = Field<Form>(form, "_createTorrentForm");
+            Answer(folders => All(folders).OfType<Button>().Single(b => b.Text == "OK").PerformClick());
+            ChooseFolder(creator);
+            Assert.Equal(share, Private<TextBox>(creator, "_source").Text);
+            Private<TextBox>(creator, "_source").Text = Path.Combine(share, "Second");
+            Answer(save => save.AcceptButton!.PerformClick());
+            Private<Button>(creator, "_create").PerformClick();
+            await Until(() => File.Exists(Path.Combine(output, "Second.torrent")));
+            creator.Close();
+        });
+
+        // Kept for the next start: the last source chosen was the folder itself, from its parent.
+        var ui = AppSettings.Load().Ui;
+        Assert.Equal([Dir, output], new[] { ui.CreateTorrentSourceFolder, ui.CreateTorrentSaveFolder });
+    }
 
     [Fact]
     public void FoldersPageRefusesARelativeFolderAndSavesAFullOne() => OnWindow([], async form =>

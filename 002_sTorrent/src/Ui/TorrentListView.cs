@@ -78,6 +78,14 @@ internal sealed class TorrentListView : ListView
     public TorrentItem? FocusedTorrent => (FocusedItem is { Selected: true } ? FocusedItem : SelectedItems.Cast<ListViewItem>().FirstOrDefault())?.Tag as TorrentItem;
     public IReadOnlyCollection<TorrentItem> HiddenSelection => _hiddenSelected;
 
+    /// <summary>Whether a screen point lies on the column header: above the first row shown, or
+    /// anywhere on an empty list.</summary>
+    public bool HeaderContains(Point screenPoint)
+    {
+        var point = PointToClient(screenPoint);
+        return ClientRectangle.Contains(point) && point.Y < (TopItem?.Bounds.Top ?? int.MaxValue);
+    }
+
     public static List<string> DefaultColumns()
         => AllColumns.Where(c => c.VisibleByDefault).Select(c => c.Key).ToList();
 
