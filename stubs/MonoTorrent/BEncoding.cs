@@ -16,20 +16,17 @@ public abstract class BEncodedValue
 
     internal abstract void Write(Stream stream);
 
-    /// <summary>Strict decoding also refuses unsorted or repeated dictionary keys and trailing bytes.</summary>
+    /// <summary>Every caller passes false: <paramref name="strictDecoding"/> is not read, and trailing bytes are ignored.</summary>
     public static BEncodedValue Decode(ReadOnlySpan<byte> data, bool strictDecoding)
     {
         var position = 0;
-        var value = Read(data, ref position, strictDecoding);
-        if (strictDecoding && position != data.Length)
-            throw new BEncodingException("Trailing data after the bencoded value.");
-        return value;
+        return Read(data, ref position);
     }
 
     public static T Decode<T>(ReadOnlySpan<byte> data) where T : BEncodedValue =>
         Decode(data, false) as T ?? throw new BEncodingException($"The bencoded value is not a {typeof(T).Name}.");
 
-    internal static BEncodedValue Read(ReadOnlySpan<byte> data, ref int position, bool strict)
+    internal static BEncodedValue Read(ReadOnlySpan<byte> data, ref int position)
     {
         switch (Peek(data, position))
         {
@@ -40,11 +37,11 @@ public abstract class BEncodedValue
                 position++;
                 var list = new BEncodedList();
                 while (Peek(data, position) != 'e')
-                    list.Add(Read(data, ref position, strict));
+                    list.Add(Read(data, ref position));
                 position++;
                 return list;
             case (byte)'d':
-                return ReadDictionary(data, ref position, strict, null);
+                return ReadDictionary(data, ref position, null);
             case >= (byte)'0' and <= (byte)'9':
                 return ReadString(data, ref position);
             default:
@@ -53,22 +50,18 @@ public abstract class BEncodedValue
     }
 
     /// <summary>Reads a dictionary; <paramref name="seen"/> gets each key with the raw range of its value.</summary>
-    internal static BEncodedDictionary ReadDictionary(ReadOnlySpan<byte> data, ref int position, bool strict, Action<BEncodedString, int, int>? seen)
+    internal static BEncodedDictionary ReadDictionary(ReadOnlySpan<byte> data, ref int position, Action<BEncodedString, int, int>? seen)
     {
         if (Peek(data, position) != 'd')
             throw new BEncodingException($"Expected a dictionary at offset {position}.");
         position++;
         var dictionary = new BEncodedDictionary();
-        BEncodedString? previous = null;
         while (Peek(data, position) != 'e')
         {
             var key = ReadString(data, ref position);
-            if (strict && previous != null && previous.CompareTo(key) >= 0)
-                throw new BEncodingException($"Dictionary key '{key.Text}' is out of order.");
             var start = position;
-            dictionary[key] = Read(data, ref position, strict);
+            dictionary[key] = Read(data, ref position);
             seen?.Invoke(key, start, position);
-            previous = key;
         }
         position++;
         return dictionary;
@@ -139,18 +132,13 @@ public sealed class BEncodedString(byte[] bytes) : BEncodedValue, IEquatable<BEn
         foreach (var b in _bytes) hash = hash * 31 + b;
         return hash;
     }
-
-    public override string ToString() => Text;
 }
 
 public sealed class BEncodedNumber(long number) : BEncodedValue
 {
     public long Number { get; } = number;
 
-    public static implicit operator BEncodedNumber(long number) => new(number);
-
     internal override void Write(Stream stream) => WriteAscii(stream, $"i{Number}e");
-    public override string ToString() => Number.ToString();
 }
 
 public sealed class BEncodedList : BEncodedValue, IEnumerable<BEncodedValue>
@@ -158,7 +146,6 @@ public sealed class BEncodedList : BEncodedValue, IEnumerable<BEncodedValue>
     private readonly List<BEncodedValue> _items = [];
 
     public int Count => _items.Count;
-    public BEncodedValue this[int index] => _items[index];
     public void Add(BEncodedValue value) => _items.Add(value);
 
     internal override void Write(Stream stream)
@@ -173,7 +160,7 @@ public sealed class BEncodedList : BEncodedValue, IEnumerable<BEncodedValue>
 }
 
 /// <summary>Encodes its keys sorted by their raw bytes, as bencoding requires.</summary>
-public sealed class BEncodedDictionary : BEncodedValue, IDictionary<BEncodedString, BEncodedValue>
+public sealed class BEncodedDictionary : BEncodedValue, IEnumerable<KeyValuePair<BEncodedString, BEncodedValue>>
 {
     private readonly Dictionary<BEncodedString, BEncodedValue> _items = [];
 
@@ -189,18 +176,9 @@ public sealed class BEncodedDictionary : BEncodedValue, IDictionary<BEncodedStri
     }
 
     public BEncodedValue this[BEncodedString key] { get => _items[key]; set => _items[key] = value; }
-    public ICollection<BEncodedString> Keys => _items.Keys;
-    public ICollection<BEncodedValue> Values => _items.Values;
     public int Count => _items.Count;
-    public bool IsReadOnly => false;
-    public void Add(BEncodedString key, BEncodedValue value) => _items.Add(key, value);
-    public void Add(KeyValuePair<BEncodedString, BEncodedValue> item) => _items.Add(item.Key, item.Value);
-    public void Clear() => _items.Clear();
-    public bool Contains(KeyValuePair<BEncodedString, BEncodedValue> item) => ((ICollection<KeyValuePair<BEncodedString, BEncodedValue>>)_items).Contains(item);
     public bool ContainsKey(BEncodedString key) => _items.ContainsKey(key);
-    public void CopyTo(KeyValuePair<BEncodedString, BEncodedValue>[] array, int index) => ((ICollection<KeyValuePair<BEncodedString, BEncodedValue>>)_items).CopyTo(array, index);
     public bool Remove(BEncodedString key) => _items.Remove(key);
-    public bool Remove(KeyValuePair<BEncodedString, BEncodedValue> item) => ((ICollection<KeyValuePair<BEncodedString, BEncodedValue>>)_items).Remove(item);
     public bool TryGetValue(BEncodedString key, out BEncodedValue value) => _items.TryGetValue(key, out value!);
     public IEnumerator<KeyValuePair<BEncodedString, BEncodedValue>> GetEnumerator() => _items.GetEnumerator();
     System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();

@@ -19,12 +19,12 @@ namespace MonoTorrent
 
     public sealed class Factories
     {
-        private Factories(PortForwarderCreator? portForwarderCreator) => PortForwarderCreator = portForwarderCreator;
+        private Factories() { }
 
-        public static Factories Default { get; } = new(null);
-        internal PortForwarderCreator? PortForwarderCreator { get; }
+        public static Factories Default { get; } = new();
 
-        public Factories WithPortForwarderCreator(PortForwarderCreator creator) => new(creator);
+        /// <summary>Nothing listens in this stand-in, so the creator is never called.</summary>
+        public Factories WithPortForwarderCreator(PortForwarderCreator creator) => this;
     }
 
     public interface ITorrentManagerFile : ITorrentFile
@@ -45,7 +45,7 @@ namespace MonoTorrent.Client
 
     public enum RemoveMode { CacheDataOnly, KeepAllData }
 
-    public enum Reason { ReadFailure, WriteFailure }
+    public enum Reason { ReadFailure }
 
     public sealed class Error(Reason reason, Exception exception)
     {
@@ -89,14 +89,20 @@ namespace MonoTorrent.Client
         public bool CreateContainingDirectory { get; init; } = true;
     }
 
-    public sealed class CriticalExceptionEventArgs(Exception exception) : EventArgs
+    /// <summary>Never made: the engine raises no critical exception.</summary>
+    public sealed class CriticalExceptionEventArgs : EventArgs
     {
-        public Exception Exception { get; } = exception;
+        private CriticalExceptionEventArgs() { }
+
+        public Exception Exception { get; } = null!;
     }
 
-    public sealed class PeerConnectedEventArgs(Direction direction) : EventArgs
+    /// <summary>Never made: no peer connects to this stand-in.</summary>
+    public sealed class PeerConnectedEventArgs : EventArgs
     {
-        public Direction Direction { get; } = direction;
+        private PeerConnectedEventArgs() { }
+
+        public Direction Direction { get; }
     }
 
     public sealed class TorrentStateChangedEventArgs(TorrentState oldState, TorrentState newState) : EventArgs
@@ -161,12 +167,9 @@ namespace MonoTorrent.Client
     public sealed class ClientEngine : IDisposable
     {
         private readonly List<TorrentManager> _managers = [];
-        private readonly Factories _factories;
-        private IPortForwarder? _portForwarder;
 
         public ClientEngine(EngineSettings settings, Factories factories)
         {
-            _factories = factories;
             Apply(settings);
         }
 
@@ -186,8 +189,6 @@ namespace MonoTorrent.Client
         private void Apply(EngineSettings settings)
         {
             Settings = settings;
-            // The forwarder is made while forwarding is allowed; with nothing listening, nothing is mapped.
-            _portForwarder = settings.AllowPortForwarding ? _portForwarder ?? _factories.PortForwarderCreator?.Invoke() : null;
         }
 
         public bool Contains(InfoHashes infoHashes)
@@ -322,7 +323,6 @@ namespace MonoTorrent.Client
         public bool HashChecked { get; private set; }
         public int HashFails => 0;
         public ReadOnlyBitField Bitfield => _bitfield;
-        public int OpenConnections => 0;
         public PeerCounts Peers { get; } = new();
         public ConnectionMonitor Monitor { get; } = new();
         public bool CanUseDht => _settings.AllowDht && _engine.Settings.EnableDht && Torrent?.IsPrivate != true;

@@ -3,11 +3,11 @@ namespace MonoTorrent.Trackers
 {
     public enum TrackerState { NotYetContacted, Connecting, Updating, Ok, Offline, InvalidResponse, Error }
 
-    public readonly struct ScrapeInfo(int complete, int downloaded, int incomplete)
+    public readonly struct ScrapeInfo
     {
-        public int Complete { get; } = complete;
-        public int Downloaded { get; } = downloaded;
-        public int Incomplete { get; } = incomplete;
+        public int Complete { get; }
+        public int Downloaded { get; }
+        public int Incomplete { get; }
     }
 
     public interface ITracker
@@ -98,7 +98,7 @@ namespace MonoTorrent.Connections.Peer
 
 namespace MonoTorrent.Dht
 {
-    public enum DhtState { NotReady, Initialising, Ready }
+    public enum DhtState { NotReady, Ready }
 
     public interface IDht
     {

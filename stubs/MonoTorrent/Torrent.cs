@@ -7,14 +7,14 @@ namespace MonoTorrent;
 
 public sealed class TorrentException(string message) : Exception(message);
 
-public enum Priority { DoNotDownload = 0, Lowest = 1, Low = 2, Normal = 4, High = 8, Highest = 16, Immediate = 32 }
+public enum Priority { DoNotDownload = 0, Low = 2, Normal = 4, High = 8 }
 
-public enum Direction { None, Incoming, Outgoing }
+public enum Direction { None, Incoming }
 
 /// <summary>The client a peer runs; no peer ever connects to this stand-in.</summary>
-public readonly struct Software(string name)
+public readonly struct Software
 {
-    public override string ToString() => name ?? "";
+    public override string ToString() => "";
 }
 
 public interface ITorrentFile
@@ -43,7 +43,6 @@ public sealed class InfoHash : IEquatable<InfoHash>
     public bool Equals(InfoHash? other) => other != null && _hash.AsSpan().SequenceEqual(other._hash);
     public override bool Equals(object? obj) => Equals(obj as InfoHash);
     public override int GetHashCode() => BitConverter.ToInt32(_hash, 0);
-    public override string ToString() => ToHex();
 }
 
 /// <summary>Only v1 hashes exist in this stand-in.</summary>
@@ -119,7 +118,7 @@ public sealed class Torrent
         // The info hash is taken over the info dictionary's bytes exactly as they appear.
         int infoStart = -1, infoEnd = -1;
         var position = 0;
-        var root = BEncodedValue.ReadDictionary(data, ref position, false, (key, start, end) =>
+        var root = BEncodedValue.ReadDictionary(data, ref position, (key, start, end) =>
         {
             if (key.Text == "info") (infoStart, infoEnd) = (start, end);
         });
