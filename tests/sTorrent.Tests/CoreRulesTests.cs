@@ -37,20 +37,6 @@ public class CoreRulesTests : TestData
     }
 
     [Fact]
-    public void CloneIsEditedApartAndCopiedBack()
-    {
-        var live = new AppSettings();
-        var copy = live.Clone();
-        copy.Labels.Add("Music");
-        copy.MaxDownloadKBps = 100;
-        Assert.Empty(live.Labels);
-
-        live.CopyFrom(copy);
-        Assert.Equal(100, live.MaxDownloadKBps);
-        Assert.Equal(["Music"], live.Labels);
-    }
-
-    [Fact]
     public void TranslationFileIsPickedUpThroughTr()
     {
         Directory.CreateDirectory(Path.Combine(AppPaths.DataDirectory, "lang"));
@@ -192,19 +178,5 @@ public class CoreRulesTests : TestData
         Assert.Null(LabelPath.FindFolderProblem(Dir));
         File.WriteAllText(Path.Combine(Dir, "file"), "");
         Assert.NotNull(LabelPath.FindFolderProblem(Path.Combine(Dir, "file")));
-    }
-
-    [Fact]
-    public void CommandRunnerFillsInThePlaceholders()
-    {
-        string output = Path.Combine(Dir, "out.txt");
-        var context = new CommandContext("f.mkv", "/dl", "Name", 0x89, "Movies", "http://t/announce", "Раздаётся", "ABCD");
-
-        CommandRunner.Run("/bin/sh -c \"echo '%F|%D|%N|%S|%L|%T|%M|%I|%X' > " + output + "\"", context);
-
-        for (int i = 0; i < 100 && !File.Exists(output); i++) Thread.Sleep(50);
-        Thread.Sleep(100);
-        Assert.Equal("f.mkv|/dl|Name|137|Movies|http://t/announce|Раздаётся|ABCD|%X", File.ReadAllText(output).Trim());
-        CommandRunner.Run("  ", context);
     }
 }

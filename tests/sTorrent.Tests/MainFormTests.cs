@@ -187,6 +187,7 @@ public class MainFormTests : WindowTests
         await Until(() => item.State == TorrentState.Paused);
         Click(form, "OnStopClick");
         await Until(() => item.State == TorrentState.Stopped);
+        Assert.False(item.Record.Running);
         Click(form, "OnStartClick");
         await Until(() => item.State == TorrentState.Downloading);
         Click(form, "OnForceStartClick");
@@ -236,11 +237,12 @@ public class MainFormTests : WindowTests
         Select(form, kept);
         Click(form, "OnRemoveClick");
         await Until(() => !Service(form).Items.Contains(kept));
-        Assert.True(Directory.Exists(Path.Combine(Dir, "source", "Kept")));
 
         Select(form, deleted);
         Click(form, "OnRemoveWithDataClick");
         await Until(() => Service(form).Items.Count == 0 && !Directory.Exists(Path.Combine(Dir, "source", "Deleted")));
+        Assert.True(File.Exists(Path.Combine(Dir, "source", "Kept", "file.txt")));
+        Assert.Empty(TorrentStore.Load().Torrents);
     });
 
     [Fact]
@@ -436,6 +438,7 @@ public class MainFormTests : WindowTests
         Assert.Equal("made here", torrent.Comment);
         Assert.Equal("http://tracker.test/announce", torrent.AnnounceUrls[0][0]);
         Assert.Equal(item!.InfoHash, torrent.InfoHashes.V1OrV2.ToHex());
+        Assert.Equal(["http://tracker.test/announce"], TorrentService.CurrentTrackers(item));
     });
 
     [Fact]
@@ -485,12 +488,13 @@ public class MainFormTests : WindowTests
         {
             OnWindow([], async form =>
             {
-                bool answered = false;
-                Answer(box => { answered = true; box.Close(); });
+                string? answer = null;
+                Answer(box => { answer = Private<string>(box, "msgbox_text"); box.Close(); });
                 Click(form, "OnCheckUpdatesClick");
-                for (int i = 0; i < 300 && !answered; i++)
+                // The check reads the manifest twice, 10 s apart, before it gives up.
+                for (int i = 0; i < 300 && answer == null; i++)
                     await Task.Delay(100);
-                Assert.Contains(Log.Snapshot(), e => e.Message.EndsWith("описание обновления не прошло проверку подписи (нет подписи)"));
+                Assert.StartsWith("Не удалось проверить обновления: описание обновления не прошло проверку подписи (нет подписи)", answer);
             });
         }
         finally
@@ -499,4 +503,85 @@ public class MainFormTests : WindowTests
             File.Delete(installed);
         }
     }
+
+    [Fact]
+    public void StatisticsWindowShowsTheServiceCounts() => OnWindow([], async form =>
+    {
+        await AddAsync(form, "Counted");
+        var shown = new List<string>();
+        Answer(dialog =>
+        {
+            shown.Add(Private<Label>(dialog, "_torrentsAdded").Text);
+            shown.Add(Private<Label>(dialog, "_launches").Text);
+            dialog.Close();
+        });
+
+        Click(form, "OnStatisticsClick");
+
+        Assert.Equal(["Добавлено торрентов: 1", "Запусков программы: 1"], shown);
+    });
+
+    [Fact]
+    public void AutoLoadFolderAddsTorrentsAndSetsBrokenOnesAside()
+    {
+        string folder = Directory.CreateDirectory(Path.Combine(Dir, "watch")).FullName;
+        File.Move(AddEarlierTorrent("Dropped"), Path.Combine(folder, "Dropped.torrent"));
+        File.WriteAllText(Path.Combine(folder, "broken.torrent"), "not a torrent");
+        Settings.AutoLoadTorrents = true;
+        Settings.AutoLoadDirectory = folder;
+
+        OnWindow([], async form =>
+        {
+            await Until(() => File.Exists(Path.Combine(folder, "Dropped.torrent.loaded")) && File.Exists(Path.Combine(folder, "broken.torrent.invalid")));
+            Assert.Equal("Dropped", Assert.Single(Service(form).Items).Name);
+        });
+    }
+
+    [Fact]
+    public void MoveToMovesTheDataToTheChosenFolder() => OnWindow([], async form =>
+    {
+        var item = await AddAsync(form, "Moved", seeded: true);
+        string target = Directory.CreateDirectory(Path.Combine(Dir, "elsewhere")).FullName;
+        Select(form, item);
+        Answer(dialog =>
+        {
+            var browser = Private<FolderBrowserDialog>(All(dialog).OfType<TreeView>().Single(), "parentDialog");
+            browser.SelectedPath = target;
+            Private<Button>(browser, "okButton").PerformClick();
+        });
+
+        Click(form, "OnMoveToClick");
+
+        await Until(() => File.Exists(Path.Combine(target, "Moved", "file.txt")) && item.SavePath == target);
+        Assert.False(Directory.Exists(Path.Combine(Dir, "source", "Moved")));
+    });
+
+    [Fact]
+    public void SettingsOpenEveryPageAndSaveWhatTwoPagesChanged() => OnWindow([], async form =>
+    {
+        var nodes = new List<TreeNode>();
+        var pages = new List<Control>();
+        Answer(dialog =>
+        {
+            var tree = All(dialog).OfType<TreeView>().Single();
+            nodes.AddRange(tree.Nodes.Cast<TreeNode>().SelectMany(n => n.Nodes.Cast<TreeNode>().Prepend(n)));
+            foreach (var node in nodes)
+            {
+                tree.SelectedNode = node;
+                pages.Add(Private<Panel>(dialog, "_host").Controls.Cast<Control>().Single());
+            }
+            Private<NumericUpDown>(pages.Single(p => p.GetType().Name == "QueuePage"), "_maxActive").Value = 7;
+            Private<TextBox>(pages.Single(p => p.GetType().Name == "RunProgramPage"), "_onComplete").Text = "done.sh %N";
+            Private<Button>(dialog, "_ok").PerformClick();
+        });
+
+        Click(form, "OnSettingsClick");
+
+        Assert.Equal(nodes.Select(n => n.Name + "Page"), pages.Select(p => p.GetType().Name));
+        Assert.Equal(13, pages.Count);
+        var saved = AppSettings.Load();
+        Assert.Equal((7, "done.sh %N"), (saved.MaxActiveTorrents, saved.RunOnComplete));
+        Assert.Equal(7, Settings.MaxActiveTorrents);
+        await Task.CompletedTask;
+    });
 }

@@ -59,19 +59,6 @@ public class ServiceTests : TestData
     }
 
     [Fact]
-    public async Task MadeTorrentAddedWithVerifiedDataSeeds()
-    {
-        await StartAsync();
-        var item = await SeedAsync("Made");
-
-        Assert.True(item.IsComplete);
-        Assert.Equal("Made", item.Name);
-        Assert.Equal(2, item.Manager!.Files.Count);
-        Assert.Equal(["http://tracker.test/announce"], TorrentService.CurrentTrackers(item));
-        Assert.Equal("Раздача", item.StatusText);
-    }
-
-    [Fact]
     public async Task MagnetLinkWaitsForMetadataAndIsNotAddedTwice()
     {
         await StartAsync();
@@ -84,24 +71,6 @@ public class ServiceTests : TestData
         await Until(() => item.State == TorrentState.Metadata);
         Assert.False(item.HasMetadata);
         await Assert.ThrowsAsync<DuplicateTorrentException>(() => _service.AddMagnetAsync(magnet, new AddTorrentOptions()));
-    }
-
-    [Fact]
-    public async Task StartPauseStop()
-    {
-        await StartAsync();
-        var (_, torrentPath) = await MakeTorrentAsync("Empty");
-        // Saved elsewhere, so no data is there yet: the torrent downloads.
-        var item = await _service!.AddTorrentFileAsync(torrentPath, new AddTorrentOptions { Start = false });
-        Assert.Equal(TorrentState.Stopped, item.State);
-
-        await _service.StartAsync(item);
-        await Until(() => item.State == TorrentState.Downloading);
-        await _service.PauseAsync(item);
-        Assert.Equal(TorrentState.Paused, item.State);
-        await _service.StopAsync(item);
-        await Until(() => item.State == TorrentState.Stopped);
-        Assert.False(item.Record.Running);
     }
 
     [Fact]
@@ -127,26 +96,13 @@ public class ServiceTests : TestData
     }
 
     [Fact]
-    public async Task RemoveKeepsTheDataAndNamesItsPaths()
-    {
-        await StartAsync();
-        var item = await SeedAsync("Removed");
-
-        Assert.Equal([Path.Combine(Dir, "source", "Removed")], TorrentService.GetDataPaths(item));
-        await _service!.RemoveAsync(item);
-
-        Assert.Empty(_service.Items);
-        Assert.True(File.Exists(Path.Combine(Dir, "source", "Removed", "a.bin")));
-        Assert.Empty(TorrentStore.Load().Torrents);
-    }
-
-    [Fact]
     public async Task RestartRestoresTorrentsWithLabelsAndQueueOrder()
     {
         await StartAsync();
         var first = await SeedAsync("First");
         var (_, secondPath) = await MakeTorrentAsync("Second");
         var second = await _service!.AddTorrentFileAsync(secondPath, new AddTorrentOptions { Label = "Movies\\Horror", Start = false });
+        Assert.Equal(TorrentState.Stopped, second.State);
         await _service.MoveInQueueAsync([second], QueueMove.Top);
         Assert.Equal(["Second", "First"], _service.Items.OrderBy(i => i.Record.QueueIndex).Select(i => i.Name));
         await _service.DisposeAsync();
@@ -157,6 +113,27 @@ public class ServiceTests : TestData
         Assert.Equal("Movies\\Horror", _service.Items.Single(i => i.Name == "Second").Label);
         Assert.Contains("Movies\\Horror", _service.AllLabels());
         await Until(() => _service.Items.Single(i => i.Name == "First").State == TorrentState.Seeding);
+    }
+
+    [Fact]
+    public async Task CompletedTorrentRunsTheCompletionCommand()
+    {
+        // An empty command runs nothing, so nothing fails to start.
+        _settings.RunOnComplete = "  ";
+        await StartAsync();
+        var completed = new List<TorrentItem>();
+        _service!.TorrentCompleted += completed.Add;
+        await SeedAsync("Quiet");
+        await Until(() => completed.Count == 1);
+        Assert.DoesNotContain(Log.Snapshot(), e => e.Message.StartsWith("Не удалось запустить"));
+
+        string output = Path.Combine(Dir, "out.txt");
+        _settings.RunOnComplete = "/bin/sh -c \"echo '%F|%D|%N|%S|%L|%T|%M|%I|%X' > " + output + "\"";
+        var item = await SeedAsync("Done");
+
+        await Until(() => File.Exists(output) && File.ReadAllText(output).EndsWith("\n"));
+        Assert.Equal($"|{Path.Combine(Dir, "source", "Done")}|Done|137|Seeds|http://tracker.test/announce|Раздача|{item.InfoHash}|%X",
+            File.ReadAllText(output).Trim());
     }
 
     [Fact]
