@@ -409,6 +409,13 @@ internal sealed partial class MainForm : Form
             case UpdateChoice.Skip:
                 _settings.SkippedUpdateVersion = update.Version;
                 _settings.Save();
+                if (alreadyDownloaded)
+                {
+                    // A skipped version is not installed on exit either.
+                    update.Hold?.Dispose();
+                    _readyUpdate = null;
+                    _statusUpdate.Visible = false;
+                }
                 break;
             // Closing the dialog without a choice stores nothing, so the next automatic check
             // offers the same version again.

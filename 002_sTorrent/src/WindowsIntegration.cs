@@ -69,12 +69,12 @@ internal static partial class WindowsIntegration
     {
         // ClassesRoot merges HKCU over HKLM, so this sees whichever handler wins for the user,
         // including one registered machine-wide by another program.
-        var ext = Registry.ClassesRoot.OpenSubKey(".torrent")?.GetValue("") as string;
-        var progCommand = ext is null
-            ? null
-            : Registry.ClassesRoot.OpenSubKey($@"{ext}\shell\open\command")?.GetValue("") as string;
-        var magnetCommand = Registry.ClassesRoot
-            .OpenSubKey(@"magnet\shell\open\command")?.GetValue("") as string;
+        using var extKey = Registry.ClassesRoot.OpenSubKey(".torrent");
+        var ext = extKey?.GetValue("") as string;
+        using var progKey = ext is null ? null : Registry.ClassesRoot.OpenSubKey($@"{ext}\shell\open\command");
+        var progCommand = progKey?.GetValue("") as string;
+        using var magnetKey = Registry.ClassesRoot.OpenSubKey(@"magnet\shell\open\command");
+        var magnetCommand = magnetKey?.GetValue("") as string;
         // A substring check, so a command that merely mentions this path, or a path that contains
         // it, also counts as associated.
         return progCommand?.Contains(Exe, StringComparison.OrdinalIgnoreCase) == true

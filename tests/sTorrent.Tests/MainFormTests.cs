@@ -576,6 +576,19 @@ public class MainFormTests : WindowTests
                 for (int i = 0; i < 300 && answer == null; i++)
                     await Task.Delay(100);
                 Assert.StartsWith("Не удалось проверить обновления: описание обновления не прошло проверку подписи (нет подписи)", answer);
+
+                // An update already downloaded is offered again by a manual check; skipping it
+                // drops it, so nothing installs on exit.
+                var update = Activator.CreateInstance(Type.GetType("sTorrent.Updates.UpdateInfo, sTorrent", true)!,
+                    UpdateManifest.Parse(File.ReadAllBytes(Path.Combine(source, "latest.json"))))!;
+                var hold = File.OpenRead(installed);
+                update.GetType().GetProperty("Hold")!.SetValue(update, hold);
+                Call(form, "SetReadyUpdate", update, false);
+                Answer(dialog => Private<Button>(dialog, "_skip").PerformClick());
+                Click(form, "OnCheckUpdatesClick");
+                await Until(() => Field<object?>(form, "_readyUpdate") == null);
+                Assert.False(hold.CanRead);
+                Assert.Equal("99.0.0", AppSettings.Load().SkippedUpdateVersion);
             });
         }
         finally

@@ -168,6 +168,8 @@ internal sealed class TorrentListView : ListView
                 _rows.Remove(item);
                 structural = true;
             }
+            // Read before rows come back, so reselecting one remembered row does not stop the rest.
+            var nothingSelected = SelectedItems.Count == 0;
             foreach (var item in wanted)
             {
                 if (!_rows.TryGetValue(item, out var row))
@@ -182,7 +184,7 @@ internal sealed class TorrentListView : ListView
                     Items.Add(row);
                     // A remembered row is reselected only if nothing else is selected. A selection
                     // the user made while it was hidden wins over the remembered one.
-                    if (_hiddenSelected.Remove(item) && SelectedItems.Count == 0)
+                    if (_hiddenSelected.Remove(item) && nothingSelected)
                     {
                         row.Selected = true;
                         row.Focused = true;

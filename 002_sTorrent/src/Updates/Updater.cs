@@ -142,12 +142,21 @@ internal sealed class Updater
             else
             {
                 response = await Http.GetAsync(url, HttpCompletionOption.ResponseHeadersRead, token);
-                response.EnsureSuccessStatusCode();
-                // An announced size above the manifest fails before any byte is written; a smaller
-                // one is let through, since the hash check catches it.
-                if (response.Content.Headers.ContentLength is { } asked && asked > update.Size)
-                    throw new InvalidDataException(tooLarge);
-                input = await response.Content.ReadAsStreamAsync(token);
+                try
+                {
+                    response.EnsureSuccessStatusCode();
+                    // An announced size above the manifest fails before any byte is written; a
+                    // smaller one is let through, since the hash check catches it.
+                    if (response.Content.Headers.ContentLength is { } asked && asked > update.Size)
+                        throw new InvalidDataException(tooLarge);
+                    input = await response.Content.ReadAsStreamAsync(token);
+                }
+                catch
+                {
+                    // The finally below is not reached yet, so the response is released here.
+                    response.Dispose();
+                    throw;
+                }
             }
             try
             {
@@ -181,7 +190,18 @@ internal sealed class Updater
         // The file is held open until the installer starts, so it cannot be swapped after
         // it was verified.
         var hold = new FileStream(target, FileMode.Open, FileAccess.Read, FileShare.Read);
-        if (!await HashMatchesAsync(hold, update.Sha256, token))
+        bool matches;
+        try
+        {
+            matches = await HashMatchesAsync(hold, update.Sha256, token);
+        }
+        catch
+        {
+            // A cancelled or failed read leaves no update to hand the file to.
+            await hold.DisposeAsync();
+            throw;
+        }
+        if (!matches)
         {
             await hold.DisposeAsync();
             // The corrupt file is removed so it cannot be picked up later.

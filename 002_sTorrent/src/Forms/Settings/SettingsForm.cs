@@ -140,6 +140,8 @@ internal sealed class SettingsForm : Form
     protected override void Dispose(bool disposing)
     {
         if (disposing && (components is not null)) components.Dispose();
+        // Pages not on show are no longer children of the form, so they are disposed here.
+        if (disposing) foreach (var page in _pages.Values) page.Dispose();
         base.Dispose(disposing);
     }
 

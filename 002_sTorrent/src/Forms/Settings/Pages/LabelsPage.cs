@@ -78,9 +78,9 @@ namespace sTorrent.Forms.Settings.Pages
             string label = LabelPath.Normalize(InputBox.Show(this, Tr.T("Новая метка"),
                 Tr.T("Метка (вложенность через «\\», например Фильмы\\Ужасы):"), "", null));
 
-            // An empty result means the dialog was cancelled or nothing usable was typed. Contains
-            // here is case-sensitive, unlike the case-insensitive merge on load.
-            if (label.Length > 0 && !_labels.Items.Contains(label))
+            // An empty result means the dialog was cancelled or nothing usable was typed. The check
+            // ignores case, like the merge on load.
+            if (label.Length > 0 && !_labels.Items.Cast<string>().Contains(label, StringComparer.OrdinalIgnoreCase))
             {
                 _labels.Items.Add(label);
                 OnChanged();
