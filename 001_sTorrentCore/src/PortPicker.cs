@@ -4,7 +4,7 @@ using System.Net.Sockets;
 
 namespace sTorrent.Core;
 
-/// <summary>Порт для входящих подключений: случайный в диапазоне 20000–60000 (WO-0004).</summary>
+/// <summary>Порт для входящих подключений: случайный в диапазоне 20000–60000.</summary>
 public static class PortPicker
 {
     /// <summary>

@@ -4,15 +4,15 @@ using System.Linq;
 
 namespace sTorrent.Core;
 
-/// <summary>Одна запись очереди: что запускать и в каком порядке (WO-0008).</summary>
+/// <summary>Одна запись очереди: что запускать и в каком порядке.</summary>
 public sealed record QueueEntry<T>(T Item, bool Wanted, bool Force, bool Complete, int QueueIndex,
     bool Frozen = false, bool Paused = false);
 
-/// <summary>Лимиты очереди: сколько записей запускать одновременно и в каком порядке (WO-0008).</summary>
+/// <summary>Лимиты очереди: сколько записей запускать одновременно и в каком порядке.</summary>
 public sealed record QueueLimits(int MaxActive, int MaxDownloads, bool PrioritizeSeeding);
 
 /// <summary>
-/// Очередь загрузки (WO-0008). Решает, какие закачки можно запускать:
+/// Очередь загрузки. Решает, какие закачки можно запускать:
 /// <list type="bullet">
 /// <item>обычные включённые записи идут в порядке QueueIndex
 /// до MaxActive (всего активных) и MaxDownloads (незавершённых); 0 — без ограничения;</item>
@@ -115,7 +115,7 @@ public static class QueuePlanner
     }
 
     /// <summary>
-    /// Наступила ли цель по сидированию (WO-0024, WO-0027): рейтинг раздачи
+    /// Наступила ли цель по сидированию: рейтинг раздачи
     /// (uploaded ÷ downloaded) не ниже заданного и время сидирования не меньше заданного. Порог рейтинга в
     /// процентах, времени — в минутах; 0 — условие не задано. Если не задано ни одно условие — false.
     /// </summary>

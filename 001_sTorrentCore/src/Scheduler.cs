@@ -3,7 +3,7 @@ using System;
 namespace sTorrent.Core;
 
 /// <summary>
-/// Расписание скорости (WO-0008): 168 ячеек — день недели × час.
+/// Расписание скорости: 168 ячеек — день недели × час.
 /// Ячейка — символ '0'–'3', цифра которого задаёт ScheduleMode.
 /// </summary>
 public static class Scheduler

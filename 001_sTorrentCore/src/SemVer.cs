@@ -4,7 +4,7 @@ using System.Text.RegularExpressions;
 namespace sTorrent.Core;
 
 /// <summary>
-/// Сравнение версий (WO-0024): MAJOR.MINOR.PATCH и предрелизный суффикс;
+/// Сравнение версий: MAJOR.MINOR.PATCH и предрелизный суффикс;
 /// суффиксы сравниваются как строки без учёта регистра. Build-метаданные (+...) отбрасываются.
 /// </summary>
 public static class SemVer
@@ -22,8 +22,8 @@ public static class SemVer
     {
         var (va, pa) = Split(a);
         var (vb, pb) = Split(b);
-        var by = va.CompareTo(vb);
-        if (by != 0) return by;
+        var coreOrder = va.CompareTo(vb);
+        if (coreOrder != 0) return coreOrder;
         // Без предрелизного суффикса считается полным (правило SemVer: 1.2.3 > 1.2.3-beta).
         if (pa.Length == 0 && pb.Length == 0) return 0;
         if (pa.Length == 0) return 1;
@@ -39,9 +39,9 @@ public static class SemVer
         // Splits at the first '-' only. Example: "1.2.3-rc-1" gives suffix "rc-1".
         var parts = s.Split('-', 2);
         // An unparsable core counts as 0.0.0.
-        var run = System.Version.TryParse(parts[0], out var parsed) ? parsed : new System.Version(0, 0);
+        var core = System.Version.TryParse(parts[0], out var parsed) ? parsed : new System.Version(0, 0);
         // A missing patch becomes 0, so "1.2" equals "1.2.0".
-        run = new System.Version(run.Major, run.Minor, Math.Max(0, run.Build));
-        return (run, parts.Length > 1 ? parts[1] : "");
+        core = new System.Version(core.Major, core.Minor, Math.Max(0, core.Build));
+        return (core, parts.Length > 1 ? parts[1] : "");
     }
 }

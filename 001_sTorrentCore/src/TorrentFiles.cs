@@ -6,7 +6,7 @@ using MonoTorrent.BEncoding;
 
 namespace sTorrent.Core;
 
-/// <summary>Разбор .torrent-файлов (WO-0024): часть клиентов пишет «creation date» строкой, и такой файл не разбирается — чиним на входе.</summary>
+/// <summary>Разбор .torrent-файлов: часть клиентов пишет «creation date» строкой, и такой файл не разбирается — чиним на входе.</summary>
 public static class TorrentFiles
 {
     /// <summary>Разбирает .torrent-файл; если в нём «creation date» записано не числом, убирает это поле и разбирает правленый торрент.</summary>
