@@ -55,7 +55,7 @@ public sealed class TorrentService : IAsyncDisposable
         else
         {
             ActivePort = PortPicker.RandomFreePort(20000, 60000);
-            Log.Warning(Translation.Format("Порт {0} занят или зарезервирован Windows — до перезапуска используется порт {1}. ", new object[] { wanted, ActivePort }) +
+            Log.Warning(Translation.Format("Порт {0} занят или зарезервирован Windows — до перезапуска используется порт {1}. ", wanted, ActivePort) +
                         Translation.Translate("Чтобы порт был постоянным, выберите свободный: «Настройки → Соединение → Генерировать»."));
         }
     }
@@ -81,7 +81,7 @@ public sealed class TorrentService : IAsyncDisposable
 
         var factories = Factories.Default.WithPortForwarderCreator(() => new NamedPortForwarder());
         var engineSettings = service.BuildEngineSettings();
-        var engine = service._engine = await Task.Run(() => new ClientEngine(engineSettings, factories));
+        service._engine = await Task.Run(() => new ClientEngine(engineSettings, factories));
         service._engine.CriticalException += (_, e) => Log.Error(Translation.Translate("Критическая ошибка движка"), e.Exception);
         service.DiskLoad = new DiskLoadMonitor(() => service._engine.DiskManager.PendingWriteBytes, true);
 
@@ -278,7 +278,7 @@ public sealed class TorrentService : IAsyncDisposable
             // the rest.
             if (!Uri.TryCreate(url, UriKind.Absolute, out var uri)) continue;
             try { await tm.AddTrackerAsync(uri); }
-            catch (Exception ex) { Log.Warning(Translation.Format("Трекер {0} не добавлен: {1}", new object[] { url, ex.Message })); }
+            catch (Exception ex) { Log.Warning(Translation.Format("Трекер {0} не добавлен: {1}", url, ex.Message)); }
         }
     }
 
@@ -394,7 +394,7 @@ public sealed class TorrentService : IAsyncDisposable
         Statistics.TorrentsAdded++;
 
         await ApplyFilePrioritiesAsync(item);
-        Log.Info(Translation.Format("Добавлен «{0}» → {1}", new object[] { item.Name, record.SavePath }));
+        Log.Info(Translation.Format("Добавлен «{0}» → {1}", item.Name, record.SavePath));
         SaveState();
         await EnforceQueueAsync();
         ItemsChanged?.Invoke();
@@ -420,7 +420,7 @@ public sealed class TorrentService : IAsyncDisposable
         if (e.NewState == TorrentState.Error && item.Manager.Error is { } error)
         {
             item.LastError = error.Exception.Message;
-            Log.Error(Translation.Format("«{0}»: ошибка {1}", new object[] { item.Name, error.Reason }), error.Exception);
+            Log.Error(Translation.Format("«{0}»: ошибка {1}", item.Name, error.Reason), error.Exception);
         }
 
         // CompletedOn == null makes this fire once per download. A torrent that re-enters Seeding
@@ -428,7 +428,7 @@ public sealed class TorrentService : IAsyncDisposable
         if (e.NewState == TorrentState.Seeding && item.Record.CompletedOn == null && !item.IsMoving)
         {
             item.Record.CompletedOn = DateTime.Now;
-            Log.Info(Translation.Format("«{0}» загружен", new object[] { item.Name }));
+            Log.Info(Translation.Format("«{0}» загружен", item.Name));
             Post(() => OnCompletedAsync(item));
         }
 
@@ -488,7 +488,7 @@ public sealed class TorrentService : IAsyncDisposable
                 StoreTorrentCopy(item.Record, copyPath);
             SaveState();
         }
-        catch (IOException ex) { Log.Warning(Translation.Format("Не удалось сохранить метаданные «{0}»: {1}", new object[] { item.Name, ex.Message })); }
+        catch (IOException ex) { Log.Warning(Translation.Format("Не удалось сохранить метаданные «{0}»: {1}", item.Name, ex.Message)); }
     }
 
     private async Task ApplyFilePrioritiesAsync(TorrentItem item)
@@ -585,7 +585,7 @@ public sealed class TorrentService : IAsyncDisposable
         {
             // With the folder still offline there is nothing to check against, so nothing changes.
             if (CheckMissingFiles(item) && item.FolderUnavailable) return; // folder offline: still nothing here
-            Log.Info(Translation.Format("«{0}»: проверка при пропавших файлах — недостающее будет скачано заново", new object[] { item.Name }));
+            Log.Info(Translation.Format("«{0}»: проверка при пропавших файлах — недостающее будет скачано заново", item.Name));
             item.MissingFiles = null;
             item.FolderUnavailable = false;
             // Forgetting completion lets the hash check download the missing data again, instead
@@ -624,7 +624,7 @@ public sealed class TorrentService : IAsyncDisposable
         if (item.Record.TorrentFile is { } file)
             TryDelete(Path.Combine(AppPaths.TorrentFilesDirectory, file));
 
-        Log.Info(Translation.Format("Удалён «{0}»", new object[] { item.Name }));
+        Log.Info(Translation.Format("Удалён «{0}»", item.Name));
         SaveState();
         await EnforceQueueAsync();
         ItemsChanged?.Invoke();
@@ -677,7 +677,7 @@ public sealed class TorrentService : IAsyncDisposable
                 }
                 else
                 {
-                    Log.Warning(Translation.Format("«{0}»: нет ни .torrent, ни magnet-ссылки — пропущен", new object[] { record.Name }));
+                    Log.Warning(Translation.Format("«{0}»: нет ни .torrent, ни magnet-ссылки — пропущен", record.Name));
                     continue;
                 }
 
@@ -697,7 +697,7 @@ public sealed class TorrentService : IAsyncDisposable
             }
             catch (Exception ex)
             {
-                Log.Error(Translation.Format("Не удалось восстановить «{0}»", new object[] { record.Name }), ex);
+                Log.Error(Translation.Format("Не удалось восстановить «{0}»", record.Name), ex);
             }
         }
 
@@ -706,7 +706,7 @@ public sealed class TorrentService : IAsyncDisposable
         if (_items.Select(i => i.Record.QueueIndex).Distinct().Count() < _items.Count)
             RenumberQueue(_items.OrderBy(i => i.Record.QueueIndex).ThenBy(i => i.Record.AddedOn).ToList());
 
-        Log.Info(Translation.Format("Загружено торрентов: {0}", new object[] { _items.Count }));
+        Log.Info(Translation.Format("Загружено торрентов: {0}", _items.Count));
     }
 
     /// Transfer stats are tracked in memory per torrent and folded in before the list is saved.
@@ -780,12 +780,12 @@ public sealed class TorrentService : IAsyncDisposable
             if (pullBack)
             {
                 var packed = await manager.PackSkippedFilesAsync();
-                if (packed > 0) Log.Info(Translation.Format("«{0}»: файлы «Не загружать» ({1}) перенесены в файл частей", new object[] { item.Name, packed }));
+                if (packed > 0) Log.Info(Translation.Format("«{0}»: файлы «Не загружать» ({1}) перенесены в файл частей", item.Name, packed));
             }
             // Also set when nothing needed pulling back, so the check runs once per torrent.
             item.Record.SkippedFilesPacked = true;
         }
-        catch (Exception ex) { Log.Error(Translation.Format("«{0}»: не удалось перенести файлы «Не загружать» в файл частей", new object[] { item.Name }), ex); }
+        catch (Exception ex) { Log.Error(Translation.Format("«{0}»: не удалось перенести файлы «Не загружать» в файл частей", item.Name), ex); }
     }
 
     private static void TryDelete(string path)
@@ -857,7 +857,7 @@ public sealed class TorrentService : IAsyncDisposable
         // The label changes before the move, so a retried move targets the new label's folder.
         item.Record.Label = label;
         RememberLabel(label);
-        Log.Info(Translation.Format("«{0}»: метка «{1}»", new object[] { item.Name, label }));
+        Log.Info(Translation.Format("«{0}»: метка «{1}»", item.Name, label));
 
         if (Settings.MoveOnLabelChange && item.Record.LabelManagedPath)
         {
@@ -873,7 +873,7 @@ public sealed class TorrentService : IAsyncDisposable
                 {
                     // The move is retried later (see RetryCompletedMovesAsync).
                     item.Record.LabelMovePending = true;
-                    Log.Info(Translation.Format("«{0}»: перенос в папку метки повторится через минуту", new object[] { item.Name }));
+                    Log.Info(Translation.Format("«{0}»: перенос в папку метки повторится через минуту", item.Name));
                     SaveState();
                     // Rethrown after the pending flag is saved, so the caller still sees the
                     // failure.
@@ -967,7 +967,7 @@ public sealed class TorrentService : IAsyncDisposable
             item.Record.LabelManagedPath = labelManaged;
             if (inCompletedFolder is { } completedNow)
                 item.Record.InCompletedFolder = completedNow;
-            Log.Info(Translation.Format("«{0}» перемещён: {1} → {2}", new object[] { item.Name, oldSavePath, newEnginePath }));
+            Log.Info(Translation.Format("«{0}» перемещён: {1} → {2}", item.Name, oldSavePath, newEnginePath));
 
             // Re-check the space on the new disk.
             if (item.NoSpace != null)
@@ -983,7 +983,7 @@ public sealed class TorrentService : IAsyncDisposable
         catch (Exception ex)
         {
             item.LastError = Translation.Translate("Ошибка перемещения: ") + ex.Message;
-            Log.Error(Translation.Format("Не удалось переместить «{0}» в {1}", new object[] { item.Name, newSavePath }), ex);
+            Log.Error(Translation.Format("Не удалось переместить «{0}» в {1}", item.Name, newSavePath), ex);
             throw;
         }
         finally
@@ -1103,7 +1103,7 @@ public sealed class TorrentService : IAsyncDisposable
         }
         catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
         {
-            Log.Warning(Translation.Format("Не удалось удалить пустую папку: {0}", new object[] { ex.Message }));
+            Log.Warning(Translation.Format("Не удалось удалить пустую папку: {0}", ex.Message));
         }
     }
 
@@ -1150,13 +1150,13 @@ public sealed class TorrentService : IAsyncDisposable
             }
 
             if (moved)
-                Log.Info(Translation.Format("«{0}»: файл перенесён в папку торрента {1}", new object[] { record.Name, enginePath }));
+                Log.Info(Translation.Format("«{0}»: файл перенесён в папку торрента {1}", record.Name, enginePath));
             // true even when nothing moved; false only when the move failed.
             return true;
         }
         catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
         {
-            Log.Warning(Translation.Format("«{0}»: не удалось перенести файл в папку торрента: {1}", new object[] { record.Name, ex.Message }));
+            Log.Warning(Translation.Format("«{0}»: не удалось перенести файл в папку торрента: {1}", record.Name, ex.Message));
             return false;
         }
     }
@@ -1187,7 +1187,7 @@ public sealed class TorrentService : IAsyncDisposable
         // with nothing changed.
         var blocked = files.FirstOrDefault(f => File.Exists(f.Destination));
         if (blocked.Destination != null)
-            throw new IOException(Translation.Format("В папке назначения уже есть файл «{0}».", new object[] { blocked.Destination }));
+            throw new IOException(Translation.Format("В папке назначения уже есть файл «{0}».", blocked.Destination));
 
         var moved = new List<(string Source, string Destination)>();
         try
@@ -1215,7 +1215,7 @@ public sealed class TorrentService : IAsyncDisposable
             // failed move leaves the old layout whole.
             foreach (var (source, destination) in moved)
                 try { File.Move(destination, source); }
-                catch (IOException ex) { Log.Error(Translation.Format("Не удалось вернуть «{0}» обратно", new object[] { destination }), ex); }
+                catch (IOException ex) { Log.Error(Translation.Format("Не удалось вернуть «{0}» обратно", destination), ex); }
             throw;
         }
     }
@@ -1257,10 +1257,10 @@ public sealed class TorrentService : IAsyncDisposable
         // Failures are logged, not thrown. The pending flag below is derived from where the
         // torrent ended up.
         try { await MoveToAsync(item, destination, labelManaged: true, inCompletedFolder: true); }
-        catch (Exception ex) { Log.Error(Translation.Format("«{0}»: не удалось перенести в папку завершённых", new object[] { item.Name }), ex); }
+        catch (Exception ex) { Log.Error(Translation.Format("«{0}»: не удалось перенести в папку завершённых", item.Name), ex); }
         item.Record.CompletedMovePending = !item.Record.InCompletedFolder;
         if (item.Record.CompletedMovePending)
-            Log.Info(Translation.Format("«{0}»: перенос в папку завершённых повторится через минуту", new object[] { item.Name }));
+            Log.Info(Translation.Format("«{0}»: перенос в папку завершённых повторится через минуту", item.Name));
     }
 
     private async Task RetryCompletedMovesAsync()
@@ -1300,7 +1300,7 @@ public sealed class TorrentService : IAsyncDisposable
         }
         catch (Exception ex)
         {
-            Log.Warning(Translation.Format("«{0}»: перенос в папку метки не удался: {1}", new object[] { item.Name, ex.Message }));
+            Log.Warning(Translation.Format("«{0}»: перенос в папку метки не удался: {1}", item.Name, ex.Message));
         }
     }
 
@@ -1338,7 +1338,7 @@ public sealed class TorrentService : IAsyncDisposable
                 {
                     leftover.Delete();
                     removed++;
-                    Log.Info(Translation.Format("«{0}»: удалён пустой остаток «{1}»", new object[] { torrentName, Path.GetFileName(partial) }));
+                    Log.Info(Translation.Format("«{0}»: удалён пустой остаток «{1}»", torrentName, Path.GetFileName(partial)));
                 }
             }
             catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
@@ -1386,7 +1386,7 @@ public sealed class TorrentService : IAsyncDisposable
         }
         catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
         {
-            Log.Warning(Translation.Format("Не удалось сохранить копию .torrent: {0}", new object[] { ex.Message }));
+            Log.Warning(Translation.Format("Не удалось сохранить копию .torrent: {0}", ex.Message));
         }
     }
 
@@ -1422,7 +1422,7 @@ public sealed class TorrentService : IAsyncDisposable
         }
         catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
         {
-            Log.Warning(Translation.Format("Не удалось перенести .torrent: {0}", new object[] { ex.Message }));
+            Log.Warning(Translation.Format("Не удалось перенести .torrent: {0}", ex.Message));
         }
     }
 
@@ -1470,7 +1470,7 @@ public sealed class TorrentService : IAsyncDisposable
             }
             catch (Exception ex)
             {
-                Log.Error(Translation.Format("Автозагрузка: не удалось добавить {0}", new object[] { Path.GetFileName(path) }), ex);
+                Log.Error(Translation.Format("Автозагрузка: не удалось добавить {0}", Path.GetFileName(path)), ex);
                 suffix = ".invalid";
             }
 
@@ -1485,7 +1485,7 @@ public sealed class TorrentService : IAsyncDisposable
             }
             catch (IOException ex)
             {
-                Log.Warning(Translation.Format("Автозагрузка: не удалось убрать {0}: {1}", new object[] { Path.GetFileName(path), ex.Message }));
+                Log.Warning(Translation.Format("Автозагрузка: не удалось убрать {0}: {1}", Path.GetFileName(path), ex.Message));
             }
         }
     }
@@ -1502,8 +1502,8 @@ public sealed class TorrentService : IAsyncDisposable
         foreach (var item in targets)
             item.Record.Hidden = hidden;
 
-        Log.Info(hidden ? Translation.Format("Скрыто загрузок: {0}", new object[] { targets.Count })
-            : Translation.Format("Возвращено из скрытых: {0}", new object[] { targets.Count }));
+        Log.Info(hidden ? Translation.Format("Скрыто загрузок: {0}", targets.Count)
+            : Translation.Format("Возвращено из скрытых: {0}", targets.Count));
         SaveState();
         ItemsChanged?.Invoke();
         return targets.Count;
@@ -1564,9 +1564,9 @@ public sealed class TorrentService : IAsyncDisposable
         if (item.MissingFiles == null)
         {
             if (offline)
-                Log.Warning(Translation.Format("«{0}»: папка с файлами недоступна ({1}) — торрент не запускается, проверка раз в минуту", new object[] { item.Name, item.Manager.SavePath }));
+                Log.Warning(Translation.Format("«{0}»: папка с файлами недоступна ({1}) — торрент не запускается, проверка раз в минуту", item.Name, item.Manager.SavePath));
             else
-                Log.Warning(Translation.Format("«{0}»: на диске нет файлов ({1}), например «{2}» — торрент не запускается, чтобы не качать заново. Скачать заново: «Проверить принудительно»", new object[] { item.Name, missing.Count, missing[0] }));
+                Log.Warning(Translation.Format("«{0}»: на диске нет файлов ({1}), например «{2}» — торрент не запускается, чтобы не качать заново. Скачать заново: «Проверить принудительно»", item.Name, missing.Count, missing[0]));
         }
 
         item.MissingFiles = missing;
@@ -1579,7 +1579,7 @@ public sealed class TorrentService : IAsyncDisposable
         if (item.MissingFiles == null) return;
         item.MissingFiles = null;
         item.FolderUnavailable = false;
-        Log.Info(Translation.Format("«{0}»: файлы снова на месте", new object[] { item.Name }));
+        Log.Info(Translation.Format("«{0}»: файлы снова на месте", item.Name));
     }
 
     /// Starts torrents again once their files are back and there is enough space.
@@ -1621,7 +1621,7 @@ public sealed class TorrentService : IAsyncDisposable
 
         if (item.NoSpace == null)
             Log.Warning(Translation.Format("«{0}»: недостаточно места на диске «{1}» (нужно {2}, свободно {3}) — торрент не запускается, проверка раз в минуту. Освободите место или перенесите торрент («Переместить в…»)",
-                new object[] { item.Name, Path.GetPathRoot(Path.GetFullPath(item.Manager.SavePath)), ByteSize.Format(missing), ByteSize.Format(free) }));
+                item.Name, Path.GetPathRoot(Path.GetFullPath(item.Manager.SavePath)), ByteSize.Format(missing), ByteSize.Format(free)));
         item.NoSpace = (missing, free);
         return true;
     }
@@ -1630,7 +1630,7 @@ public sealed class TorrentService : IAsyncDisposable
     {
         if (item.NoSpace == null) return;
         item.NoSpace = null;
-        Log.Info(Translation.Format("«{0}»: места на диске снова достаточно", new object[] { item.Name }));
+        Log.Info(Translation.Format("«{0}»: места на диске снова достаточно", item.Name));
     }
 
     /// Stops a torrent that turns out not to fit on the disk.
@@ -1641,7 +1641,7 @@ public sealed class TorrentService : IAsyncDisposable
 
         if (item.Manager.State is not (TorrentState.Stopped or TorrentState.Stopping))
             try { await item.Manager.StopAsync(); }
-            catch (Exception ex) { Log.Warning(Translation.Format("«{0}»: не удалось остановить: {1}", new object[] { item.Name, ex.Message })); }
+            catch (Exception ex) { Log.Warning(Translation.Format("«{0}»: не удалось остановить: {1}", item.Name, ex.Message)); }
         ItemsChanged?.Invoke();
     }
 
@@ -1843,7 +1843,7 @@ public sealed class TorrentService : IAsyncDisposable
 
             if (Settings.AfterGoalUploadKBps <= 0)
             {
-                Log.Info(Translation.Format("«{0}»: цель раздачи достигнута — остановлен", new object[] { item.Name }));
+                Log.Info(Translation.Format("«{0}»: цель раздачи достигнута — остановлен", item.Name));
                 // StopAsync clears Running, so the queue does not start it again.
                 await StopAsync(item);      // stops and re-plans the queue
             }
@@ -1852,7 +1852,7 @@ public sealed class TorrentService : IAsyncDisposable
                 // The throttle is applied once. BuildTorrentSettings keeps it from then on,
                 // including after restarts.
                 if (!firstTime) continue;
-                Log.Info(Translation.Format("«{0}»: цель раздачи достигнута — отдача ограничена до {1} КБ/с", new object[] { item.Name, Settings.AfterGoalUploadKBps }));
+                Log.Info(Translation.Format("«{0}»: цель раздачи достигнута — отдача ограничена до {1} КБ/с", item.Name, Settings.AfterGoalUploadKBps));
                 await item.Manager.UpdateSettingsAsync(BuildTorrentSettings(record));
             }
 
@@ -1935,13 +1935,13 @@ public sealed class TorrentService : IAsyncDisposable
                             item.IsQueued = false; // held back by missing files or space, not the queue
                             continue;
                         }
-                        Log.Info(Translation.Format("«{0}» запущен", new object[] { item.Name }));
+                        Log.Info(Translation.Format("«{0}» запущен", item.Name));
                         await item.Manager.StartAsync();
                     }
                     else if (!shouldRun && engineRunning)
                     {
-                        Log.Info(item.IsQueued ? Translation.Format("«{0}» остановлен: ждёт своей очереди", new object[] { item.Name })
-                            : Translation.Format("«{0}» остановлен", new object[] { item.Name }));
+                        Log.Info(item.IsQueued ? Translation.Format("«{0}» остановлен: ждёт своей очереди", item.Name)
+                            : Translation.Format("«{0}» остановлен", item.Name));
                         await item.Manager.StopAsync();
                     }
                 }
@@ -1949,7 +1949,7 @@ public sealed class TorrentService : IAsyncDisposable
                 {
                     // One torrent failing to start or stop does not stop the rest of the pass.
                     item.LastError = ex.Message;
-                    Log.Error(Translation.Format("«{0}»: не удалось {1}", new object[] { item.Name, shouldRun ? Translation.Translate("запустить") : Translation.Translate("остановить") }), ex);
+                    Log.Error(Translation.Format("«{0}»: не удалось {1}", item.Name, shouldRun ? Translation.Translate("запустить") : Translation.Translate("остановить")), ex);
                 }
             }
 
@@ -2039,14 +2039,14 @@ public sealed class TorrentService : IAsyncDisposable
 
         // Bit 0x80 is always set. For example, a Seeding, hash-checked torrent gives 0x80 | 0x01 |
         // 0x08 = 0x89.
-        var kind = 0x80;
-        if (item.State is TorrentState.Downloading or TorrentState.Seeding or TorrentState.Metadata) kind |= 0x01;
-        if (item.State is TorrentState.Hashing or TorrentState.HashingPaused) kind |= 0x02;
-        if (m.HashChecked) kind |= 0x08;
-        if (item.State == TorrentState.Error) kind |= 0x10;
-        if (item.State == TorrentState.Paused) kind |= 0x20;
-        if (item.IsQueued) kind |= 0x40;
+        var state = 0x80;
+        if (item.State is TorrentState.Downloading or TorrentState.Seeding or TorrentState.Metadata) state |= 0x01;
+        if (item.State is TorrentState.Hashing or TorrentState.HashingPaused) state |= 0x02;
+        if (m.HashChecked) state |= 0x08;
+        if (item.State == TorrentState.Error) state |= 0x10;
+        if (item.State == TorrentState.Paused) state |= 0x20;
+        if (item.IsQueued) state |= 0x40;
 
-        return new CommandContext(single, folder, item.Name, kind, item.Label, tracker, item.StatusText, item.InfoHash.ToUpperInvariant());
+        return new CommandContext(single, folder, item.Name, state, item.Label, tracker, item.StatusText, item.InfoHash.ToUpperInvariant());
     }
 }
