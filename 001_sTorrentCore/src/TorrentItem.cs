@@ -78,10 +78,10 @@ public sealed class TorrentItem
         }
     }
 
-    /// <summary>Человеческое состояние вместо сырого <see cref="State"/>.</summary>
     /// <summary>Whether <see cref="StatusText"/> reports an error.</summary>
     public bool IsError => !IsMoving && (MissingFiles != null || NoSpace != null || State == TorrentState.Error);
 
+    /// <summary>Человеческое состояние вместо сырого <see cref="State"/>.</summary>
     public string StatusText
     {
         get

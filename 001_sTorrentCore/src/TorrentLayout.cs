@@ -91,10 +91,10 @@ public static class TorrentLayout
     {
         char[] invalid = Path.GetInvalidFileNameChars();
         // Every character that is invalid in a file name on the current platform becomes '_'.
-        var sb = new string(name.Select(c => invalid.Contains(c) ? '_' : c).ToArray());
-        sb = sb.TrimEnd('.', ' ');     // недопустимо на Windows
+        var safe = new string(name.Select(c => invalid.Contains(c) ? '_' : c).ToArray());
+        safe = safe.TrimEnd('.', ' ');     // недопустимо на Windows
         // A name made only of dots and spaces trims to empty. For example "..." becomes "_", so
         // the folder still gets a name.
-        return sb.Length == 0 ? "_" : sb;
+        return safe.Length == 0 ? "_" : safe;
     }
 }
