@@ -8,7 +8,7 @@ using sTorrent.Ui;
 
 namespace sTorrent;
 
-/// <summary>Список торрентов, боковая панель и панель свойств.</summary>
+/// <summary>Метки боковой панели, перетаскивание на них и обновления программы.</summary>
 internal sealed partial class MainForm : Form
 {
     private static readonly int[] SpeedPresets = { 0, 50, 100, 200, 500, 1000, 2000, 5000, 10000 };
