@@ -143,9 +143,9 @@ internal sealed partial class MainForm : Form
         }
 
         bool onLabel = SelectedCategory.Kind == CategoryKind.Label;
-        _sidebarNewChildLabel!.Visible = onLabel;
-        _sidebarOpenFolder!.Visible = onLabel || SelectedCategory.Kind is CategoryKind.LabelsRoot or CategoryKind.NoLabel;
-        _sidebarRemoveLabel!.Visible = onLabel;
+        _sidebarNewChildLabel.Visible = onLabel;
+        _sidebarOpenFolder.Visible = onLabel || SelectedCategory.Kind is CategoryKind.LabelsRoot or CategoryKind.NoLabel;
+        _sidebarRemoveLabel.Visible = onLabel;
         // A label can be removed only when no torrent uses it or any label nested under it.
         // RemoveLabel does not touch torrents itself.
         _sidebarRemoveLabel.Enabled = onLabel && !_service.Items.Any(i => LabelPath.IsSameOrChild(i.Label, SelectedCategory.Label));
@@ -326,7 +326,6 @@ internal sealed partial class MainForm : Form
         // alone.
         _updateBusy = true;
         UpdateInfo? update;
-        string version;
         try
         {
             if (manual)
@@ -359,7 +358,7 @@ internal sealed partial class MainForm : Form
             return;
         }
 
-        version = update.Version;
+        string version = update.Version;
         Log.Info(Tr.F("Доступна новая версия {0}", version));
 
         // A skipped version silences only automatic checks. A manual check still offers it.
@@ -523,17 +522,5 @@ internal sealed partial class MainForm : Form
                 Log.Error(Tr.T("Не удалось запустить установку обновления"), ex);
             }
         }
-    }
-
-    [System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Auto)]
-    private struct ToolbarIconSize
-    {
-        public int size;
-    }
-
-    private static void SetToolbarIcon(ToolStripButton button, IconKind icon, ref ToolbarIconSize iconSize)
-    {
-        button.Image = Icons.Get(icon, iconSize.size);
-        button.DisplayStyle = ToolStripItemDisplayStyle.Image;
     }
 }

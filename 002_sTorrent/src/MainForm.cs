@@ -27,10 +27,10 @@ namespace sTorrent
             _settings = settings;
 
             // --minimized — от ярлыка автозагрузки.
-            _startMinimized = settings.StartMinimized || startupArgs.Contains("--minimized");
+            _startMinimized = settings.StartMinimized || startupArgs.Contains(WindowsIntegration.MinimizedArg);
             // The flag is removed so it is never treated as a file path; the match is exact and
             // case-sensitive.
-            _startupArgs = startupArgs.Where(a => a != "--minimized").ToArray();
+            _startupArgs = startupArgs.Where(a => a != WindowsIntegration.MinimizedArg).ToArray();
 
             Text = AppTitle;
             SetupIcons();

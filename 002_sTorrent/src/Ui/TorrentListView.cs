@@ -15,8 +15,6 @@ internal sealed class TorrentListView : ListView
 {
     private new int LogicalToDeviceUnits(int value) => FormSetup.LogicalToDeviceUnits(this, value);
 
-    private const HorizontalAlignment R = HorizontalAlignment.Right;
-
     public static readonly TorrentColumn[] AllColumns = new[]
     {
         new TorrentColumn("Name", Tr.T("Имя торрента"), Tr.T("Имя торрента"), 260, i => i.Name, i => i.Name, HorizontalAlignment.Left, true, false),
@@ -33,7 +31,7 @@ internal sealed class TorrentListView : ListView
         new TorrentColumn("SeedsPeers", Tr.T("Сиды/пиры"), Tr.T("Сиды/пиры"), 70, i => Format.Ratio(SeedsPerPeer(i)), i => SeedsPerPeer(i), HorizontalAlignment.Right, false, true),
         new TorrentColumn("Down", Tr.T("Приём"), Tr.T("Приём"), 80, i => Format.Speed(i.DownloadRate), i => i.DownloadRate, HorizontalAlignment.Right),
         new TorrentColumn("Up", Tr.T("Скорость отдачи"), Tr.T("Отдача"), 80, i => Format.Speed(i.UploadRate), i => i.UploadRate, HorizontalAlignment.Right),
-        new TorrentColumn("Eta", Tr.T("Время"), Tr.T("Время"), 70, i => Format.Eta(i.Eta), i => (IComparable)(i.Eta ?? TimeSpan.MaxValue), HorizontalAlignment.Right),
+        new TorrentColumn("Eta", Tr.T("Время"), Tr.T("Время"), 70, i => Format.Eta(i.Eta), i => i.Eta ?? TimeSpan.MaxValue, HorizontalAlignment.Right),
         new TorrentColumn("Uploaded", Tr.T("Отдано"), Tr.T("Отдано"), 75, i => Format.Size(i.Uploaded), i => i.Uploaded, HorizontalAlignment.Right),
         new TorrentColumn("Ratio", Tr.T("Коэффициент"), Tr.T("Коэфф."), 60, i => Format.Ratio(i.Ratio), i => i.Ratio, HorizontalAlignment.Right),
         new TorrentColumn("Availability", Tr.T("Доступность"), Tr.T("Доступн."), 70, i => i.Availability < 0 ? "" : Format.Ratio(i.Availability), i => i.Availability, HorizontalAlignment.Right),
