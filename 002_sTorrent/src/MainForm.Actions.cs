@@ -260,7 +260,7 @@ namespace sTorrent
             using var dialog = new Forms.Settings.SettingsForm(_settings, _service.History, labels, async changed =>
             {
                 // This snapshot must be taken before CopyFrom overwrites these fields.
-                var (wasCustom, prevDownload, prevComplete, prevLabels) =
+                var (wasCustom, prevDownload, prevComplete, prevLabelFolders) =
                     (_settings.UseDownloadDirectory, _settings.DownloadDirectory,
                      _settings.MoveCompletedDirectory, _settings.UseLabelFolders);
                 var prevLanguage = Tr.Resolve(_settings.Language);
@@ -285,7 +285,7 @@ namespace sTorrent
                 ApplyUiSettings();
                 RefreshAll();
 
-                if ((wasCustom, prevDownload, prevComplete, prevLabels)
+                if ((wasCustom, prevDownload, prevComplete, prevLabelFolders)
                     != (_settings.UseDownloadDirectory, _settings.DownloadDirectory,
                         _settings.MoveCompletedDirectory, _settings.UseLabelFolders))
                 {
