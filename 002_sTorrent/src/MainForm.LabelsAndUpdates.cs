@@ -278,12 +278,12 @@ internal sealed partial class MainForm : Form
             RestartToUpdate(update);
     }
 
-    /// <summary>Вызывается таймером обновления статистики — проверка выполняется не чаще [UpdateCheckInterval].</summary>
+    /// <summary>Вызывается таймером обновления статистики — проверка выполняется не чаще <see cref="UpdateCheckInterval"/>.</summary>
     private void MaybeCheckForUpdates()
     {
         if (DateTime.Now < _nextUpdateCheck || _updateBusy || _updateDialogOpen)
             return;
-        // Проверка занимает до [HttpTimeout]; следующая попытка назначается ещё до её завершения, чтобы
+        // Проверка длится до тайм-аута HTTP-клиента Updater; следующая попытка назначается ещё до её завершения, чтобы
         // одна медленная проверка не выстроила целую очередь повторяющихся запросов к серверу обновлений.
         _nextUpdateCheck = DateTime.Now + UpdateCheckInterval;
         if (_settings.CheckForUpdates && _readyUpdate is null)

@@ -209,10 +209,10 @@ namespace sTorrent
             if (_service == null)
                 return;
 
-            // With PreventSleep off, false is passed, which releases any earlier block.
             MaybeCheckForUpdates();
 
             // Не даём компьютеру засыпать, пока идёт работа.
+            // With PreventSleep off, false is passed, which releases any earlier block.
             WindowsIntegration.BlockSleep(_settings.PreventSleep && _service.Items.Any(i =>
                 i.State is MonoTorrent.Client.TorrentState.Downloading or MonoTorrent.Client.TorrentState.Seeding
                     or MonoTorrent.Client.TorrentState.Hashing || i.IsMoving));

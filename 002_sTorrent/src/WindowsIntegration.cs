@@ -100,13 +100,13 @@ internal static partial class WindowsIntegration
 
     // ----- Power management -----
 
+    private static bool _sleepBlocked;
+
     /// <summary>
     /// Keeps the system awake while any torrent is active, so downloads and seeding continue
     /// when the machine is left running. Unlike power plans, a thread state is
     /// per-thread and is reset automatically when the application exits.
     /// </summary>
-    private static bool _sleepBlocked;
-
     public static void BlockSleep(bool block)
     {
         // The static flag avoids repeat calls, but the execution state belongs to the calling

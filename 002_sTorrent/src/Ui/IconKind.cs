@@ -9,9 +9,6 @@ namespace sTorrent.Ui;
 /// </summary>
 internal enum IconKind
 {
-    /// <summary>
-    /// Members cover commands, torrent states, categories and the application itself.
-    /// </summary>
     Add,
     AddUrl,
     Create,
