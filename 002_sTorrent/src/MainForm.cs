@@ -27,10 +27,10 @@ namespace sTorrent
             _settings = settings;
 
             // --minimized — от ярлыка автозагрузки.
-            _startMinimized = settings.StartMinimized || startupArgs.Contains("--minimized");
+            _startMinimized = settings.StartMinimized || startupArgs.Contains(WindowsIntegration.MinimizedArg);
             // The flag is removed so it is never treated as a file path; the match is exact and
             // case-sensitive.
-            _startupArgs = startupArgs.Where(a => a != "--minimized").ToArray();
+            _startupArgs = startupArgs.Where(a => a != WindowsIntegration.MinimizedArg).ToArray();
 
             Text = AppTitle;
             SetupIcons();
@@ -209,10 +209,10 @@ namespace sTorrent
             if (_service == null)
                 return;
 
-            // With PreventSleep off, false is passed, which releases any earlier block.
             MaybeCheckForUpdates();
 
             // Не даём компьютеру засыпать, пока идёт работа.
+            // With PreventSleep off, false is passed, which releases any earlier block.
             WindowsIntegration.BlockSleep(_settings.PreventSleep && _service.Items.Any(i =>
                 i.State is MonoTorrent.Client.TorrentState.Downloading or MonoTorrent.Client.TorrentState.Seeding
                     or MonoTorrent.Client.TorrentState.Hashing || i.IsMoving));
