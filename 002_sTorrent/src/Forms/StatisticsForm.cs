@@ -65,20 +65,20 @@ internal sealed class StatisticsForm : Form
             var today = DateTime.Now;
             var (todayDownloaded, todayUploaded) = _service.History.Total(today, 1);
             // A period setting of zero or less still shows at least one day of history.
-            var growthDays = Math.Max(1, _service.Settings.TransferCapPeriodDays);
-            var (periodDownloaded, periodUploaded) = _service.History.Total(today, growthDays);
-            var downtime = TimeSpan.FromSeconds(stats.RunSeconds);
+            var periodDays = Math.Max(1, _service.Settings.TransferCapPeriodDays);
+            var (periodDownloaded, periodUploaded) = _service.History.Total(today, periodDays);
+            var uptime = TimeSpan.FromSeconds(stats.RunSeconds);
 
             Set(_sessionUploaded, Format.Size(stats.SessionUploaded));
             Set(_sessionDownloaded, Format.Size(stats.SessionDownloaded));
             Set(_todayUploaded, Format.Size(todayUploaded));
             Set(_todayDownloaded, Format.Size(todayDownloaded));
-            Set(_periodTotal, growthDays, Format.Size(periodDownloaded + periodUploaded));
+            Set(_periodTotal, periodDays, Format.Size(periodDownloaded + periodUploaded));
             Set(_totalUploaded, Format.Size(stats.TotalUploaded));
             Set(_totalDownloaded, Format.Size(stats.TotalDownloaded));
             Set(_ratio, Format.Ratio(stats.Ratio));
             // Hours are not wrapped at 24, so 90061 seconds shows as 25:01:01.
-            Set(_runTime, $"{(long)downtime.TotalHours}:{downtime.Minutes:00}:{downtime.Seconds:00}");
+            Set(_runTime, $"{(long)uptime.TotalHours}:{uptime.Minutes:00}:{uptime.Seconds:00}");
             Set(_torrentsAdded, stats.TorrentsAdded);
             Set(_launches, stats.Launches);
             Set(_sessionStart, stats.SessionStart.ToString("dd.MM.yyyy HH:mm:ss"));

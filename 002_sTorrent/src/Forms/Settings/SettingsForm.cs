@@ -11,7 +11,7 @@ namespace sTorrent.Forms.Settings;
 /// </summary>
 internal sealed class SettingsForm : Form
 {
-    private readonly AppSettings _w;
+    private readonly AppSettings _working;
     private readonly Func<AppSettings, Task> _applyAsync;
     private readonly Dictionary<string, SettingsPage> _pages = [];
     private readonly SettingsContext _ctx;
@@ -23,7 +23,7 @@ internal sealed class SettingsForm : Form
         FormSetup.Apply(this);
         // Pages edit a private clone, so Cancel leaves the caller's settings untouched except for
         // the remembered section.
-        _w = settings.Clone();
+        _working = settings.Clone();
         _applyAsync = apply;
         _ctx = new(history, labelsInUse);
         _tree.ExpandAll();
@@ -60,7 +60,7 @@ internal sealed class SettingsForm : Form
             // A node name with no factory gets an empty base page.
             page = PageFactories.TryGetValue(node.Name, out var make) ? make() : new SettingsPage();
             page.Dock = DockStyle.Fill;
-            page.Bind(_w, _ctx);
+            page.Bind(_working, _ctx);
             page.Changed += () => _apply.Enabled = true;
             _pages[node.Name] = page;
         }
@@ -82,8 +82,8 @@ internal sealed class SettingsForm : Form
     private async Task<bool> ApplyAsync()
     {
         // Only pages that were opened exist in _pages; unopened sections keep the values already
-        // in _w. All pages write back before validation so the check sees every edit.
-        foreach (var page in _pages.Values) page.SaveSettings(_w);
+        // in _working. All pages write back before validation so the check sees every edit.
+        foreach (var page in _pages.Values) page.SaveSettings(_working);
         if (!Validate(out var error))
         {
             MessageBox.Show(this, error, Text, MessageBoxButtons.OK, MessageBoxIcon.Warning);
@@ -94,7 +94,7 @@ internal sealed class SettingsForm : Form
         _apply.Enabled = false;
         // A fresh clone goes to the handler, so later edits in the still-open dialog never reach
         // the copy being saved or applied.
-        await _applyAsync(_w.Clone());
+        await _applyAsync(_working.Clone());
         return true;
     }
 
@@ -104,11 +104,11 @@ internal sealed class SettingsForm : Form
         error = "";
         (bool On, string Path, string Hint)[] rules =
         [
-            (_w.UseDownloadDirectory, _w.DownloadDirectory, Tr.T("Укажите полный путь к папке загрузок (раздел «Папки»).")),
-            (_w.MoveCompleted, _w.MoveCompletedDirectory, Tr.T("Укажите полный путь к папке для завершённых загрузок (раздел «Папки»).")),
-            (_w.StoreTorrentFiles, _w.StoreTorrentFilesDirectory, Tr.T("Укажите папку для сохранения .torrent-файлов (раздел «Папки»).")),
-            (_w.MoveCompletedTorrentFiles, _w.MoveCompletedTorrentFilesDirectory, Tr.T("Укажите папку для .torrent-файлов завершённых задач (раздел «Папки»).")),
-            (_w.AutoLoadTorrents, _w.AutoLoadDirectory, Tr.T("Укажите папку автозагрузки торрентов (раздел «Папки»)."))
+            (_working.UseDownloadDirectory, _working.DownloadDirectory, Tr.T("Укажите полный путь к папке загрузок (раздел «Папки»).")),
+            (_working.MoveCompleted, _working.MoveCompletedDirectory, Tr.T("Укажите полный путь к папке для завершённых загрузок (раздел «Папки»).")),
+            (_working.StoreTorrentFiles, _working.StoreTorrentFilesDirectory, Tr.T("Укажите папку для сохранения .torrent-файлов (раздел «Папки»).")),
+            (_working.MoveCompletedTorrentFiles, _working.MoveCompletedTorrentFilesDirectory, Tr.T("Укажите папку для .torrent-файлов завершённых задач (раздел «Папки»).")),
+            (_working.AutoLoadTorrents, _working.AutoLoadDirectory, Tr.T("Укажите папку автозагрузки торрентов (раздел «Папки»)."))
         ];
         foreach (var (on, path, hint) in rules)
         {
