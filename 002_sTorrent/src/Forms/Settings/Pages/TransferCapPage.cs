@@ -41,7 +41,7 @@ internal sealed class TransferCapPage : SettingsPage
 
         // Unchecking the switch disables the whole limit group, so its values stay visible but
         // cannot be edited until the quota is switched on again.
-        SettingsPage.EnableWhen(_enabled, new Control[] { _limitGroup });
+        EnableWhen(_enabled, _limitGroup);
     }
 
     protected override void LoadSettings(AppSettings s)
@@ -49,12 +49,12 @@ internal sealed class TransferCapPage : SettingsPage
         _enabled.Checked = s.TransferCapEnabled;
         // Stored values outside the spinner range (1 to 1,000,000) are clamped first, since
         // assigning an out-of-range Value to a NumericUpDown throws.
-        _amount.Value = SettingsPage.Clamp(_amount, s.TransferCapAmount);
+        _amount.Value = Clamp(_amount, s.TransferCapAmount);
         // The unit and type combo boxes map to their enums by position: MB, GB and upload,
         // download, both. Reordering the items changes what is saved.
-        SettingsPage.SetIndex(_unit, (int)s.TransferCapUnit);
-        _period.Value = SettingsPage.Clamp(_period, s.TransferCapPeriodDays);
-        SettingsPage.SetIndex(_type, (int)s.TransferCapType);
+        SetIndex(_unit, (int)s.TransferCapUnit);
+        _period.Value = Clamp(_period, s.TransferCapPeriodDays);
+        SetIndex(_type, (int)s.TransferCapType);
         // Runs last so the history reflects the period just loaded, not the designer default of 1
         // day.
         ShowHistory();
