@@ -3,7 +3,7 @@ using sTorrent.Core;
 namespace sTorrent.Forms.Settings.Pages;
 
 /// <summary>
-/// Вкладка «Планировщик»: расписание на сутки и ограничения КБ/с.
+/// Вкладка «Планировщик»: расписание на неделю по часам и ограничения КБ/с.
 /// </summary>
 internal sealed partial class SchedulerPage : SettingsPage
 {
