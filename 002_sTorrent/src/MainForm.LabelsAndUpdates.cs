@@ -523,4 +523,16 @@ internal sealed partial class MainForm : Form
             }
         }
     }
+
+    [System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Auto)]
+    private struct ToolbarIconSize
+    {
+        public int size;
+    }
+
+    private static void SetToolbarIcon(ToolStripButton button, IconKind icon, ref ToolbarIconSize iconSize)
+    {
+        button.Image = Icons.Get(icon, iconSize.size);
+        button.DisplayStyle = ToolStripItemDisplayStyle.Image;
+    }
 }

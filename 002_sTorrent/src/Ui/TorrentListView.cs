@@ -15,6 +15,8 @@ internal sealed class TorrentListView : ListView
 {
     private new int LogicalToDeviceUnits(int value) => FormSetup.LogicalToDeviceUnits(this, value);
 
+    private const HorizontalAlignment R = HorizontalAlignment.Right;
+
     public static readonly TorrentColumn[] AllColumns = new[]
     {
         new TorrentColumn("Name", Tr.T("Имя торрента"), Tr.T("Имя торрента"), 260, i => i.Name, i => i.Name, HorizontalAlignment.Left, true, false),
