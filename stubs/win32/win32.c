@@ -6,7 +6,7 @@
  * (WindowsIntegration.cs, Ui/NativeMethods.cs). Each one does the harmless
  * Linux equivalent: nothing, and reports success. The app's App.config maps
  * the DLL names here with <dllmap os="!windows">; Windows ignores the map.
- * Built by 002_sTorrent/sTorrent.csproj on non-Windows hosts (gcc).
+ * Built by sTorrent/sTorrent.csproj on non-Windows hosts (gcc).
  */
 #include <stdint.h>
 
