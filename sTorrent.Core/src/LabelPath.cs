@@ -33,9 +33,12 @@ public static class LabelPath
     public static string Resolve(string root, string? label) =>
         Path.Combine([root, .. SplitSegments(label ?? "")]);
 
-    /// <summary>Whether two paths name the same folder, ignoring case and a trailing separator.</summary>
+    /// <summary>Whether two paths name the same folder, ignoring case and a trailing separator; an
+    /// empty path equals only an empty path.</summary>
     public static bool PathEquals(string a, string b)
     {
+        if (a.Length == 0 || b.Length == 0)
+            return a.Length == b.Length;
         static string Full(string p) =>
             Path.GetFullPath(p).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
         return string.Equals(Full(a), Full(b), StringComparison.OrdinalIgnoreCase);

@@ -175,6 +175,7 @@ public class CoreRulesTests : TestData
         Assert.Equal(Path.Combine("/d", "Movies", "Horror"), LabelPath.Resolve("/d", "Movies\\Horror"));
         Assert.Equal("/d", LabelPath.Resolve("/d", null));
         Assert.True(LabelPath.PathEquals("/d/x/", "/d/X"));
+        Assert.False(LabelPath.PathEquals("", "/d/x"));
         Assert.Null(LabelPath.FindFolderProblem(Dir));
         File.WriteAllText(Path.Combine(Dir, "file"), "");
         Assert.NotNull(LabelPath.FindFolderProblem(Path.Combine(Dir, "file")));
